@@ -39,7 +39,7 @@ namespace TorlaTo
                         Service164.Service1Client cl = null;
                         cl = new Service164.Service1Client();
                         string ps = IniUtility.GetIniKeyValue("Login", "Password");
-                        string us = ToolsForm.Decrypt(IniUtility.GetIniKeyValue("Login", "User"), "YOUR_KEY");//解密工号
+                        string us = ToolsForm.Decrypt(IniUtility.GetIniKeyValue("Login", "User"), "<decrypt-key>");//解密工号
                         string result = cl.CheckUser(us, ps);
                         if (result == "Y")
                         {
@@ -208,7 +208,7 @@ namespace TorlaTo
                 }
 
                 IniUtility.FilePath = "aofaxconfig.ini";
-                string user = ToolsForm.Decrypt(IniUtility.GetIniKeyValue("Login", "User"), "YOUR_KEY");//解密工号
+                string user = ToolsForm.Decrypt(IniUtility.GetIniKeyValue("Login", "User"), "<decrypt-key>");//解密工号
                 string MACAddress = GetCPUMAC.GetCpuID();
 
                 int result = cl.CheckCustomer(user, MACAddress, Enterid.ToString() ?? "");

@@ -175,7 +175,7 @@ namespace TorlaTo
 													mySqlTransaction.Commit();
 												}
 											}
-											ToolsForm.writeLogo("短信列表" + j.ToString() + "=", this.aa[j].ToString());
+											ToolsForm.writeLogo("短信列表" + j.ToString() + "=", allCatMsg[j].ToString());
 										}
 									}
 								}

@@ -37,7 +37,7 @@ namespace TorlaTo
                     string password = ds.Tables[0].Rows[0]["SMSPassword"].ToString();//系统密码
                     string tkey = System.DateTime.Now.ToString("yyyyMMddHHmmss");//时间戳
                     content = Tool.GB2312ToUTF8(content);
-                    string PushURL = "https://hy.mix2.zthysms.com/sendSms.do?username=" + username + "&tkey=" + tkey + "&password=" + this.jiami(this.jiami(password).ToLower() + tkey).ToLower() + "&mobile=" + phone + "&content=" + content + "&productid=" + productid;
+                    string PushURL = System.Web.Configuration.WebConfigurationManager.AppSettings["SMSPlatformURL"] + "sendSms.do?username=" + username + "&tkey=" + tkey + "&password=" + this.jiami(this.jiami(password).ToLower() + tkey).ToLower() + "&mobile=" + phone + "&content=" + content + "&productid=" + productid;
                     ToolsForm.writeLogo("发送短信", "smsURL=" + System.Text.RegularExpressions.Regex.Replace(PushURL, "password=[^&]*", "password=***"));
                     string iResult = "";
                     iResult = Tool.PostData3(PushURL);
@@ -139,7 +139,7 @@ namespace TorlaTo
                     string password = ds.Tables[0].Rows[0]["SMSPassword"].ToString();//系统密码
                     string tkey = System.DateTime.Now.ToString("yyyyMMddHHmmss");//时间戳
                     content = Tool.GB2312ToUTF8(content);
-                    string PushURL = "https://hy.mix2.zthysms.com/sendSms.do?username=" + username + "&tkey=" + tkey + "&password=" + this.jiami(this.jiami(password).ToLower() + tkey).ToLower() + "&mobile=" + phone + "&content=" + content + "&productid=" + productid;
+                    string PushURL = System.Web.Configuration.WebConfigurationManager.AppSettings["SMSPlatformURL"] + "sendSms.do?username=" + username + "&tkey=" + tkey + "&password=" + this.jiami(this.jiami(password).ToLower() + tkey).ToLower() + "&mobile=" + phone + "&content=" + content + "&productid=" + productid;
                     returnval = Tool.PostData3(PushURL);
 
                     if (returnval.Split(',').Length == 2)
@@ -290,7 +290,7 @@ namespace TorlaTo
                         string password = ds.Tables[0].Rows[0]["SMSPassword"].ToString();//系统密码
                         string tkey = System.DateTime.Now.ToString("yyyyMMddHHmmss");//时间戳
                         content = Tool.GB2312ToUTF8(content);
-                        string PushURL = "https://hy.mix2.zthysms.com/sendSms.do?username=" + username + "&tkey=" + tkey + "&password=" + this.jiami(this.jiami(password).ToLower() + tkey).ToLower() + "&mobile=" + phone + "&content=" + content + "&productid=" + productid;
+                        string PushURL = System.Web.Configuration.WebConfigurationManager.AppSettings["SMSPlatformURL"] + "sendSms.do?username=" + username + "&tkey=" + tkey + "&password=" + this.jiami(this.jiami(password).ToLower() + tkey).ToLower() + "&mobile=" + phone + "&content=" + content + "&productid=" + productid;
                         string iResult = "";
                         iResult = Tool.PostData3(PushURL);
                         if (iResult.Split(',').Length == 2)
@@ -470,7 +470,7 @@ namespace TorlaTo
                     string platform = ds.Tables[0].Rows[0]["SMSPlatform"].ToString();
                     string tkey = System.DateTime.Now.ToString("yyyyMMddHHmmss");//时间戳
                     string pasd = jiami(jiami(password).ToLower() + tkey).ToLower();
-                    String PushURL="https://hy.mix2.zthysms.com/batchreply.do?username=" + username + "&password=" + pasd.ToLower() + "&tkey=" + tkey;
+                    String PushURL=System.Web.Configuration.WebConfigurationManager.AppSettings["SMSPlatformURL"] + "batchreply.do?username=" + username + "&password=" + pasd.ToLower() + "&tkey=" + tkey;
                     string iResult = "";
                     iResult = Tool.PostData3(PushURL);
                     ToolsForm.writeLogo("短信接收：", "平台返回信息:" + iResult.ToString() + "---,-27是没有可取数据");

@@ -247,8 +247,6 @@ namespace TorlaTo
 
 		private delegate void SetTextCallback(string time, string status);
 
-		private delegate void Setkf();
-
 		public struct TRK_BIND
 		{
 			public int nIndex;

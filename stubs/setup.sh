@@ -1,0 +1,36 @@
+#!/usr/bin/env bash
+# Readies this machine for the program and its tests (each step only when not done yet):
+# builds the native stand-ins into stubs/lib, installs the node stand-ins' package, writes the recording
+# board's registry key (LocalMachine\SOFTWARE\ShCti AppPath = run/board/), starts MariaDB on 127.0.0.1:3306
+# with db/schema.sql (data in run/mysql) and Xvfb on :99.
+set -e
+top=$(cd "$(dirname "$0")/.." && pwd)
+mkdir -p "$top/stubs/lib" "$top/run/board"
+for n in shp_a3:SHP_A3 user32:user32 kernel32:kernel32 ioctlpty:ioctlpty; do
+  src="$top/stubs/native/${n%%:*}.c" lib="$top/stubs/lib/lib${n#*:}.so"
+  [ "$lib" -nt "$src" ] || gcc -shared -fPIC -O2 -o "$lib" "$src" -ldl
+done
+[ -d "$top/stubs/node/node_modules/node-pdu" ] || (cd "$top/stubs/node" && npm install --silent --no-audit --no-fund)
+
+reg=/etc/mono/registry/LocalMachine/software/shcti
+mkdir -p "$reg"
+printf '<values>\n<value name="AppPath" type="string">%s/</value>\n</values>\n' "$top/run/board" > "$reg/values.xml"
+
+db() { mariadb -h127.0.0.1 -P3306 -uRENROVEL -p'<db-password>' RENROVELTalk -e 'select 1' >/dev/null 2>&1; }
+if ! db; then
+  data="$top/run/mysql"
+  if [ ! -d "$data/mysql" ]; then
+    mkdir -p "$data"
+    mariadb-install-db --user=root --datadir="$data" --auth-root-authentication-method=normal >/dev/null
+  fi
+  (mariadbd --user=root --datadir="$data" --socket="$data/sock" --port=3306 --bind-address=127.0.0.1 \
+    --lower-case-table-names=1 >"$top/run/mysql.log" 2>&1 &)
+  for i in $(seq 60); do mariadb -uroot --socket="$data/sock" -e 'select 1' >/dev/null 2>&1 && break; sleep 1; done
+  mariadb -uroot --socket="$data/sock" < "$top/db/schema.sql"
+  db
+fi
+
+if [ ! -e /tmp/.X11-unix/X99 ]; then
+  (Xvfb :99 -screen 0 1280x1024x24 >/dev/null 2>&1 &)
+  for i in $(seq 20); do [ -e /tmp/.X11-unix/X99 ] && break; sleep 0.5; done
+fi
