@@ -2,7 +2,8 @@
 # Readies this machine for the program and its tests (each step only when not done yet):
 # builds the native stand-ins into stubs/lib, installs the node stand-ins' package, writes the recording
 # board's registry key (LocalMachine\SOFTWARE\ShCti AppPath = run/board/), starts MariaDB on 127.0.0.1:3306
-# with db/schema.sql (data in run/mysql) and Xvfb on :99.
+# with db/schema.sql (data in run/mysql), Xvfb on :99, and a second drive (run/d, a small ext4 image on a
+# loop device) where a Windows machine has its recording drive D:, which setKflist reads as GetDrives()[1].
 set -e
 top=$(cd "$(dirname "$0")/.." && pwd)
 mkdir -p "$top/stubs/lib" "$top/run/board"
@@ -28,6 +29,12 @@ if ! db; then
   for i in $(seq 60); do mariadb -uroot --socket="$data/sock" -e 'select 1' >/dev/null 2>&1 && break; sleep 1; done
   mariadb -uroot --socket="$data/sock" < "$top/db/schema.sql"
   db
+fi
+
+if ! mountpoint -q "$top/run/d"; then
+  mkdir -p "$top/run/d"
+  [ -f "$top/run/d.img" ] || { truncate -s 32M "$top/run/d.img" && mkfs.ext4 -q "$top/run/d.img"; }
+  mount -o loop "$top/run/d.img" "$top/run/d" || echo "setup: the second drive could not be mounted"
 fi
 
 if [ ! -e /tmp/.X11-unix/X99 ]; then
