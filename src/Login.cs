@@ -57,12 +57,14 @@ namespace TorlaTo
                 else
                 {
                     MessageBox.Show("傲发号或密码验证失败：" + result, "提示");
+                    Close();
                 }
             }
             catch (Exception ex)
             {
                 ToolsForm.writeLogo("登录验证失败", ex.ToString());
                 MessageBox.Show("连接服务器失败：" + ex.Message, "提示");
+                Close();
             }
         }
     }
