@@ -165,7 +165,7 @@ namespace TorlaTo
 														commandInfo.Parameters["@content"].Value = MyCode.ConvertBaseStr(text8);
 														commandInfo.Parameters["@phone"].Value = text5;
 														commandInfo.Parameters["@type"].Value = "5";
-														commandInfo.Parameters["@khname"].Value = MyCode.gb2312_iso8859(this.getvistorid(text5, 1));
+														commandInfo.Parameters["@khname"].Value = this.getvistorid(text5, 1);
 														commandInfo.Parameters["@kharea"].Value = MyCode.gb2312_iso8859(value);
 														commandInfo.Parameters["@sendtime"].Value = text6;
 														commandInfo.Parameters["@logdate"].Value = text7;
@@ -432,7 +432,7 @@ namespace TorlaTo
 						commandInfo.Parameters["@content"].Value = MyCode.ConvertBaseStr(pscm.content);
 						commandInfo.Parameters["@phone"].Value = pscm.phone;
 						commandInfo.Parameters["@type"].Value = "5";
-						commandInfo.Parameters["@khname"].Value = MyCode.gb2312_iso8859(this.getvistorid(pscm.phone, 1));
+						commandInfo.Parameters["@khname"].Value = this.getvistorid(pscm.phone, 1);
 						commandInfo.Parameters["@kharea"].Value = MyCode.gb2312_iso8859(value);
 						commandInfo.Parameters["@sendtime"].Value = pscm.submittime;
 						commandInfo.Parameters["@logdate"].Value = pscm.logdate;

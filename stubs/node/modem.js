@@ -3,7 +3,7 @@
 //   socat PTY,link=com10,raw,echo=0 EXEC:"node modem.js INBOX OUTBOX"
 // It answers the AT commands that GSMModem sends. AT+CMGS: the PDU is decoded with node-pdu and
 // "number<TAB>text" appended to OUTBOX (the parts of a long message joined). AT+CMGL: the lines of
-// INBOX ("number text") become SMS-DELIVER PDUs (a long text in parts with a concatenation header),
+// INBOX ("number text"; +86… international, else national) become SMS-DELIVER PDUs (a long text in parts with a concatenation header),
 // kept as unread until listed; the file is emptied as they are taken in.
 const fs = require('fs');
 const pdu = require('node-pdu');
@@ -27,14 +27,19 @@ function takeInbox() {
     const at = line.indexOf(' ');
     const number = line.substring(0, at);
     const text = line.substring(at + 1);
-    const deliver = new pdu.Deliver(number.startsWith('+') ? number : '+86' + number, text);
+    let address = number;
+    if (!number.startsWith('+')) {
+      address = new pdu.utils.SCA(true).setPhone(number, false);
+      address.type.setType(pdu.utils.SCAType.TYPE_UNKNOWN);
+    }
+    const deliver = new pdu.Deliver(address, text, { serviceCenterTimeStamp: new pdu.utils.SCTS(new Date()) });
     for (const part of deliver.getPartStrings()) store.push({ index: nextIndex++, pdu: part, read: false });
   }
 }
 
 function received(hex) {
   const submit = pdu.parse(hex);
-  const header = submit.data.parts[0].header;
+  const header = submit.data.parts[0].header && submit.data.parts[0].header.toJSON();
   const text = submit.data.getText();
   const number = submit.address.phone;
   if (!header) return fs.appendFileSync(outbox, number + '\t' + text + '\n');

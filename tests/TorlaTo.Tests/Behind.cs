@@ -22,12 +22,22 @@ namespace TorlaTo.Tests
         public const string ConnectionString = "server=127.0.0.1;port=3306;database=RENROVELTalk;uid=RENROVEL;pwd=<db-password>;charset=utf8;";
         public static readonly Type Tools = typeof(Form1).Assembly.GetType("TorlaTo.ToolsForm");
         public static readonly string Dir = Path.Combine(Path.GetTempPath(), "torlato-tests");
+        public static readonly string Top = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
+        static readonly List<Form1> Forms = new List<Form1>();
 
         /// <summary>A 4-line licence on board model 10: channels 0 to 7 scanned, call_status numbered by ksjak.</summary>
         public static Form1 NewForm(int lines = 4)
         {
             MyEnum.DBDB.ConnectionString = ConnectionString;
+            foreach (Form1 old in Forms)
+            {
+                foreach (FieldInfo timer in typeof(Form1).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => f.FieldType == typeof(System.Timers.Timer)))
+                {
+                    ((System.Timers.Timer)timer.GetValue(old)).Stop();
+                }
+            }
             Form1 form = new Form1();
+            Forms.Add(form);
             Set(form, "nLine", lines);
             Set(form, "X1", lines < 5 ? lines * 2 : lines);
             Set(form, "X2", 1);
@@ -146,6 +156,14 @@ namespace TorlaTo.Tests
                 timer.Stop();
             }
             return texts;
+        }
+
+        /// <summary>Sets an appSetting of the test's App.config (a copy of the program's) for this run.</summary>
+        public static void Setting(string key, string value)
+        {
+            System.Collections.Specialized.NameValueCollection settings = System.Web.Configuration.WebConfigurationManager.AppSettings;
+            typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, false);
+            settings[key] = value;
         }
 
         public static string Log()
