@@ -2,7 +2,7 @@
 //   node sms-platform.js PORT USERNAME PASSWORD SENTFILE REPLYFILE
 // sendSms.do and batchreply.do check username and password = md5(md5(PASSWORD) + tkey) in lower-case hex.
 // sendSms.do appends "mobile<TAB>content" to SENTFILE and answers "1,<message id>"; a refused request
-// answers "-1". batchreply.do answers "27" when REPLYFILE holds no reply, else its lines
+// answers "-1,用户名或密码错误". batchreply.do answers "27" when REPLYFILE holds no reply, else its lines
 // ("phone content" each) URL-encoded, records joined by [p], fields by [r]: phone, content, message id,
 // sequence number, time; REPLYFILE is emptied.
 const crypto = require('crypto');
@@ -17,7 +17,7 @@ let sequence = 0;
 http.createServer((req, res) => {
   const url = new URL(req.url, 'http://127.0.0.1');
   const q = url.searchParams;
-  let answer = '-1';
+  let answer = '-1,用户名或密码错误';
   if (q.get('username') === username && q.get('password') === md5(md5(password) + q.get('tkey'))) {
     if (url.pathname === '/sendSms.do') {
       fs.appendFileSync(sentFile, q.get('mobile') + '\t' + q.get('content') + '\n');

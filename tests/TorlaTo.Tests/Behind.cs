@@ -25,6 +25,29 @@ namespace TorlaTo.Tests
         public static readonly string Top = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
         static readonly List<Form1> Forms = new List<Form1>();
 
+        /// <summary>
+        /// The tests' working folder (log/, com10, the stand-ins' files), apart from the program's files.
+        /// In the test host's application domain, once System.Web's encoder has read its configuration, the
+        /// appSettings come from a web configuration without the test's App.config: they are copied into it.
+        /// </summary>
+        public static readonly string Work = EnterWorkingFolder();
+
+        static string EnterWorkingFolder()
+        {
+            Directory.CreateDirectory(Path.Combine(Dir, "work"));
+            Directory.SetCurrentDirectory(Path.Combine(Dir, "work"));
+            System.Collections.Specialized.NameValueCollection settings = new System.Collections.Specialized.NameValueCollection(System.Configuration.ConfigurationManager.AppSettings);
+            System.Web.HttpUtility.UrlEncode("中");
+            if (System.Configuration.ConfigurationManager.AppSettings.Count == 0)
+            {
+                foreach (string key in settings.AllKeys)
+                {
+                    Setting(key, settings[key]);
+                }
+            }
+            return Directory.GetCurrentDirectory();
+        }
+
         /// <summary>A 4-line licence on board model 10: channels 0 to 7 scanned, call_status numbered by ksjak.</summary>
         public static Form1 NewForm(int lines = 4)
         {

@@ -27,9 +27,9 @@ namespace TorlaTo.Tests
 
         public ModemTests()
         {
+            Behind.Clean("tbl_sendsms", "tbl_setsms", "tbl_vistor", "tbl_telsource");
             File.WriteAllText("inbox.txt", "");
             File.WriteAllText("outbox.txt", "");
-            Behind.Clean("tbl_sendsms", "tbl_setsms", "tbl_vistor", "tbl_telsource");
         }
 
         static Form1 ModemForm()

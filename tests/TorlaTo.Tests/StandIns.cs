@@ -12,6 +12,11 @@ namespace TorlaTo.Tests
     {
         readonly List<Process> processes = new List<Process>();
 
+        public StandIns()
+        {
+            Directory.SetCurrentDirectory(Behind.Work);
+        }
+
         public void Start(string file, string args, Func<bool> ready)
         {
             processes.Add(Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false }));
