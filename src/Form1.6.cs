@@ -235,7 +235,7 @@ namespace TorlaTo
                                 if (dirInfo.Length != 0)
                                 {
 
-                                    s1 = s1 + QuoteCommandPath(path + "\\" + dirInfo[0].ToString());
+                                    s1 = s1 + QuoteCommandPath(path + "\\" + dirInfo[0].Name);
                                     Tool.DelVoc(s1);
 
                                 }
