@@ -523,14 +523,14 @@ namespace TorlaTo
                 if (dataGridView1.SelectedCells.Count == 15)
                 {
                     IniUtility.FilePath = "aofaxconfig.ini";
-                    this.fmp3 = this.dataGridView1.SelectedCells[5].Value.ToString();
+                    this.fmp3 = this.dataGridView1.SelectedCells[10].Value.ToString();
 
                     this.fpath = IniUtility.GetIniKeyValue("aofaxvoc", "vocname");  //aofaxconfig.ini文件，放在启动目录下
 
                     this.fullpath = "";
                     if (this.fmp3 != "")
                     {
-                        this.fullpath = this.fpath + String.Format("{0:yyyyMMdd}", this.dataGridView1.SelectedCells[9].Value) + @"\" + this.fmp3;
+                        this.fullpath = this.fpath + String.Format("{0:yyyyMMdd}", this.dataGridView1.SelectedCells[6].Value) + @"\" + this.fmp3;
                     }
                     else
                     {
@@ -561,14 +561,14 @@ namespace TorlaTo
                 if (dataGridView1.SelectedCells.Count == 15)
                 {
                     IniUtility.FilePath = "aofaxconfig.ini";
-                    this.fmp3 = this.dataGridView1.SelectedCells[5].Value.ToString();
+                    this.fmp3 = this.dataGridView1.SelectedCells[10].Value.ToString();
 
                     this.fpath = IniUtility.GetIniKeyValue("aofaxvoc", "vocname");  //aofaxconfig.ini文件，放在启动目录下
 
                     this.fullpath = "";
                     if (this.fmp3 != "")
                     {
-                        this.fullpath = this.fpath + String.Format("{0:yyyyMMdd}", this.dataGridView1.SelectedCells[9].Value) + @"\" + this.fmp3;
+                        this.fullpath = this.fpath + String.Format("{0:yyyyMMdd}", this.dataGridView1.SelectedCells[6].Value) + @"\" + this.fmp3;
                     }
                     else
                     {
@@ -603,14 +603,14 @@ namespace TorlaTo
                 if (dataGridView1.SelectedCells.Count == 15)
                 {
                     IniUtility.FilePath = "aofaxconfig.ini";
-                    this.fmp3 = this.dataGridView1.SelectedCells[5].Value.ToString();
+                    this.fmp3 = this.dataGridView1.SelectedCells[10].Value.ToString();
 
                     this.fpath = IniUtility.GetIniKeyValue("aofaxvoc", "vocname");  //aofaxconfig.ini文件，放在启动目录下
 
                     this.fullpath = "";
                     if (this.fmp3 != "")
                     {
-                        this.fullpath = this.fpath + String.Format("{0:yyyyMMdd}", this.dataGridView1.SelectedCells[9].Value) + @"\" + this.fmp3;
+                        this.fullpath = this.fpath + String.Format("{0:yyyyMMdd}", this.dataGridView1.SelectedCells[6].Value) + @"\" + this.fmp3;
                     }
                     else
                     {

@@ -17,8 +17,10 @@ namespace TorlaTo
 
         private void ViewToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            Resize -= Form1_Resize;    //显示时窗口仍是最小化状态，恢复后再接回最小化隐藏
             Show();
             WindowState = FormWindowState.Normal;
+            Resize += Form1_Resize;
             Activate();
         }
 
@@ -78,12 +80,20 @@ namespace TorlaTo
         //设置录音文件目录
         private void linkLabel3_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            FolderDialog dialog = new FolderDialog();
-            if (dialog.DisplayDialog("选择录音文件保存目录:") == DialogResult.OK && dialog.Path != "")
+            try
             {
-                vocPath = dialog.Path.TrimEnd('\\', '/') + @"\";
-                IniUtility.FilePath = "aofaxconfig.ini";
-                IniUtility.WriteIniKey("aofaxvoc", "vocname", vocPath);
+                FolderDialog dialog = new FolderDialog();
+                if (dialog.DisplayDialog("选择录音文件保存目录:") == DialogResult.OK && dialog.Path != "")
+                {
+                    vocPath = dialog.Path.TrimEnd('\\', '/') + @"\";
+                    IniUtility.FilePath = "aofaxconfig.ini";
+                    IniUtility.WriteIniKey("aofaxvoc", "vocname", vocPath);
+                }
+            }
+            catch (Exception ex)
+            {
+                ToolsForm.writeLogo("设置录音目录异常", ex.ToString());
+                MessageBox.Show("设置录音目录失败：" + ex.Message);
             }
         }
 

@@ -2,7 +2,7 @@
 # Readies this machine for the program and its tests (each step only when not done yet):
 # builds the native stand-ins into stubs/lib, installs the node stand-ins' package, writes the recording
 # board's registry key (LocalMachine\SOFTWARE\ShCti AppPath = run/board/), starts MariaDB on 127.0.0.1:3306
-# with db/schema.sql (data in run/mysql), Xvfb on :99, and a second drive (run/d, a small ext4 image on a
+# with db/schema.sql (data in run/mysql), Xvfb on :99 with openbox, and a second drive (run/d, a small ext4 image on a
 # loop device) where a Windows machine has its recording drive D:, which setKflist reads as GetDrives()[1].
 set -e
 top=$(cd "$(dirname "$0")/.." && pwd)
@@ -12,6 +12,10 @@ for n in shp_a3:SHP_A3 user32:user32 kernel32:kernel32 ioctlpty:ioctlpty; do
   [ "$lib" -nt "$src" ] || gcc -shared -fPIC -O2 -o "$lib" "$src" -ldl
 done
 [ -d "$top/stubs/node/node_modules/node-pdu" ] || (cd "$top/stubs/node" && npm install --silent --no-audit --no-fund)
+
+# Mono maps kernel32.dll to itself: its configuration, with GetOEMCP sent to the stand-in (MONO_CONFIG)
+sed 's#<dllmap dll="i:kernel32.dll">#&\n\t\t<dllentry dll="libkernel32.so" name="GetOEMCP" target="GetOEMCP"/>#' \
+  /etc/mono/config > "$top/run/mono.config"
 
 reg=/etc/mono/registry/LocalMachine/software/shcti
 mkdir -p "$reg"
@@ -41,3 +45,5 @@ if [ ! -e /tmp/.X11-unix/X99 ]; then
   (Xvfb :99 -screen 0 1280x1024x24 >/dev/null 2>&1 &)
   for i in $(seq 20); do [ -e /tmp/.X11-unix/X99 ] && break; sleep 0.5; done
 fi
+# a window manager: minimising and restoring a window go through it
+pgrep -x openbox >/dev/null || (DISPLAY=:99 openbox >/dev/null 2>&1 &)

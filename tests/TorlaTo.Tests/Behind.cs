@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -27,8 +28,9 @@ namespace TorlaTo.Tests
 
         /// <summary>
         /// The tests' working folder (log/, com10, the stand-ins' files), apart from the program's files.
-        /// In the test host's application domain, once System.Web's encoder has read its configuration, the
-        /// appSettings come from a web configuration without the test's App.config: they are copied into it.
+        /// System.Web's runtime, which the program's URL encoding starts, puts a web configuration in place
+        /// of the application's; in the test host's application domain that one does not find the test's
+        /// App.config (the program's settings), so the application's is put back.
         /// </summary>
         public static readonly string Work = EnterWorkingFolder();
 
@@ -36,15 +38,10 @@ namespace TorlaTo.Tests
         {
             Directory.CreateDirectory(Path.Combine(Dir, "work"));
             Directory.SetCurrentDirectory(Path.Combine(Dir, "work"));
-            System.Collections.Specialized.NameValueCollection settings = new System.Collections.Specialized.NameValueCollection(System.Configuration.ConfigurationManager.AppSettings);
+            FieldInfo system = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+            object application = system.GetValue(null);
             System.Web.HttpUtility.UrlEncode("中");
-            if (System.Configuration.ConfigurationManager.AppSettings.Count == 0)
-            {
-                foreach (string key in settings.AllKeys)
-                {
-                    Setting(key, settings[key]);
-                }
-            }
+            system.SetValue(null, application);
             return Directory.GetCurrentDirectory();
         }
 
@@ -187,6 +184,23 @@ namespace TorlaTo.Tests
             System.Collections.Specialized.NameValueCollection settings = System.Web.Configuration.WebConfigurationManager.AppSettings;
             typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, false);
             settings[key] = value;
+        }
+
+        /// <summary>Runs a job in a process of its own (see Program) and answers what it printed.</summary>
+        public static string Child(string args)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + new Uri(typeof(Program).Assembly.CodeBase).LocalPath + "\" " + args)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                StandardOutputEncoding = Encoding.UTF8,
+            };
+            using (Process p = Process.Start(info))
+            {
+                string output = p.StandardOutput.ReadToEnd();
+                Assert.True(p.WaitForExit(60000));
+                return output;
+            }
         }
 
         public static string Log()

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -145,19 +144,9 @@ namespace TorlaTo.Tests
         [Fact]
         public void GetChStateOnADisconnectedBoardShowsItAndEndsTheProgram()
         {
-            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + new Uri(typeof(Program).Assembly.CodeBase).LocalPath + "\" \"0 3 135 -\" getchstate")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                StandardOutputEncoding = System.Text.Encoding.UTF8,
-            };
-            using (Process p = Process.Start(info))
-            {
-                string output = p.StandardOutput.ReadToEnd();
-                Assert.True(p.WaitForExit(30000));
-                Assert.Contains("USB断开|设备连接断开,请检查硬件连接是否正常！确认重启后重试！", output);
-                Assert.DoesNotContain("returned", output);
-            }
+            string output = Behind.Child("\"0 3 135 -\" getchstate");
+            Assert.Contains("USB断开|设备连接断开,请检查硬件连接是否正常！确认重启后重试！", output);
+            Assert.DoesNotContain("returned", output);
         }
     }
 }
