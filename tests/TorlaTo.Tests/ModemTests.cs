@@ -173,7 +173,7 @@ namespace TorlaTo.Tests
             Assert.Equal(new[] { "8613900139000", "中文短信" }, new[] { msgs[0].Split(',')[2], msgs[0].Split(',')[4] });
             Assert.Equal(new[] { "13900139000", "Hello @home {ok} [1] 5€" }, new[] { msgs[1].Split(',')[2], msgs[1].Split(',')[4] });
             Assert.Equal(Long, msgs[2].Split(new[] { ',' }, 5)[4]);
-            Assert.StartsWith(DateTime.UtcNow.ToString("yyyyMMdd"), msgs[0].Split(',')[3]);
+            Assert.StartsWith(DateTime.Now.ToString("yyyyMMdd"), msgs[0].Split(',')[3]);
         }
 
         [Fact]
