@@ -53,7 +53,7 @@ x() { socat -u OPEN:/dev/null UNIX-CONNECT:/tmp/.X11-unix/X99 2>/dev/null; }
 if ! x; then
   rm -f /tmp/.X99-lock /tmp/.X11-unix/X99
   (Xvfb :99 -screen 0 1280x1024x24 >/dev/null 2>&1 &)
-  for i in $(seq 40); do x && break; sleep 0.5; done
+  for i in $(seq 20); do x && break; sleep 0.5; done
 fi
 # a window manager: minimising and restoring a window go through it
 pgrep -x openbox >/dev/null || (DISPLAY=:99 openbox >/dev/null 2>&1 &)
