@@ -405,7 +405,14 @@ namespace TorlaTo
         /// <param name="e"></param>
         private void button2_Click(object sender, EventArgs e)
         {
-            this.BindData();
+            try
+            {
+                this.BindData();
+            }
+            catch (FormatException)
+            {
+                MessageBox.Show("通话时长请输入数字！");
+            }
         }
 
         /// <summary>
@@ -501,7 +508,7 @@ namespace TorlaTo
                     excel = null;
                     GC.Collect();
                     DateTime t2 = System.DateTime.Now;
-                    int t = (t2.Minute - t1.Minute) * 60 + t2.Second - t1.Second;
+                    int t = (int)(t2 - t1).TotalSeconds;
                     MessageBox.Show("数据导出完毕,用时" + (t / 60).ToString() + "分" + (t % 60).ToString() + "秒");
                 }
             }
@@ -543,9 +550,9 @@ namespace TorlaTo
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                MessageBox.Show("播放录音失败：" + ex.Message);
             }
         }
 
@@ -585,9 +592,9 @@ namespace TorlaTo
                     MessageBox.Show("请选择一行电话记录进行播放！");
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                MessageBox.Show("播放录音失败：" + ex.Message);
             }
         }
 
@@ -627,9 +634,9 @@ namespace TorlaTo
                     MessageBox.Show("请选择一行电话记录进行停止！");
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                MessageBox.Show("停止播放失败：" + ex.Message);
             }
         }
 

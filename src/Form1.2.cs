@@ -144,7 +144,8 @@ namespace TorlaTo
                         label24.Text = "离开：" + ds.Tables[0].Select("state='离开'").Length.ToString();
                     }
 
-                    label2.Text = "磁盘剩余容量：" + ((Convert.ToDouble(System.IO.DriveInfo.GetDrives()[1].TotalFreeSpace)) / (Convert.ToDouble(System.IO.DriveInfo.GetDrives()[1].TotalSize))).ToString("0%");
+                    if (System.IO.DriveInfo.GetDrives().Length > 1 && System.IO.DriveInfo.GetDrives()[1].IsReady)
+                        label2.Text = "磁盘剩余容量：" + ((Convert.ToDouble(System.IO.DriveInfo.GetDrives()[1].TotalFreeSpace)) / (Convert.ToDouble(System.IO.DriveInfo.GetDrives()[1].TotalSize))).ToString("0%");
                     if (DateTime.Now.ToString("HH:mm:ss") == "23:59:59" || DateTime.Now.ToString("HH:mm:ss") == "00:00:00")
                     {
                         MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, "delete from web_vistor");
@@ -317,6 +318,7 @@ namespace TorlaTo
                 {
                     ListViewItem item = new ListViewItem();
                     item.Text = i.ToString();
+                    tmp = "";
                     switch (ChState[i].WorkState)     //工作状态
                     {
                         case 0: tmp = "空闲"; break;
@@ -486,6 +488,7 @@ namespace TorlaTo
                         if (SsmGetCallerId(nCh, pCaller) == -1)
                         {
                             ToolsForm.writeLogo("获取来电号码失败", "通道号：" + nCh.ToString());
+                            Array.Clear(pCaller, 0, pCaller.Length);
                         }
                         string num = Encoding.ASCII.GetString(pCaller).Split(new char[] { '\0' })[0];
                         ToolsForm.writeLogo("获取来电号码1", "通道号：" + nCh.ToString() + "--号码" + num);
@@ -499,11 +502,12 @@ namespace TorlaTo
 
                             if (ChState[nCh].phone.Split(new char[] { '\0' })[0].ToString().Length > 2)
                             {
+                                ChState[nCh].area = "";
                                 if (ToolsForm.GetPhoneRegion(ipcode, ChState[nCh].phone.Split(new char[] { '\0' })[0].ToString().Substring(0, 3)) != "")
                                 {
                                     ChState[nCh].area = ToolsForm.GetPhoneRegion(ipcode, ChState[nCh].phone.Split(new char[] { '\0' })[0].ToString().Substring(0, 3));
                                 }
-                                if (ChState[nCh].area=="" && ChState[nCh].phone.Split(new char[] { '\0' })[0].ToString().Length > 4)
+                                if ((ChState[nCh].area == "" || ChState[nCh].area == "未知区域") && ChState[nCh].phone.Split(new char[] { '\0' })[0].ToString().Length > 4)
                                 {
                                     if(ToolsForm.GetPhoneRegion(ipcode, ChState[nCh].phone.Split(new char[] { '\0' })[0].ToString().Substring(0, 5)) != "未知区域")
                                     {
@@ -511,7 +515,7 @@ namespace TorlaTo
                                     }
                                     
                                 }
-                                if (ChState[nCh].area == "" && ChState[nCh].phone.Split(new char[] { '\0' })[0].ToString().Length > 7)
+                                if ((ChState[nCh].area == "" || ChState[nCh].area == "未知区域") && ChState[nCh].phone.Split(new char[] { '\0' })[0].ToString().Length > 7)
                                 {
                                     if (ToolsForm.GetPhoneRegion(ipcode, ChState[nCh].phone.Split(new char[] { '\0' })[0].ToString().Substring(0, 8)) != "未知区域")
                                     {

@@ -52,9 +52,15 @@ namespace TorlaTo
                                     {
                                         
                                         SMS.AppCode.GSMModem mo_appGSM = new SMS.AppCode.GSMModem("com10", btl);
-                                        sendsms = mo_appGSM.Open();
-                                        sendsms = mo_appGSM.SendMsg(smsphone, smscontent);
-                                        mo_appGSM.Close();
+                                        try
+                                        {
+                                            sendsms = mo_appGSM.Open();
+                                            sendsms = mo_appGSM.SendMsg(smsphone, smscontent);
+                                        }
+                                        finally
+                                        {
+                                            mo_appGSM.Close();
+                                        }
                                         
                                         if (sendsms == 1)
                                         {
@@ -75,6 +81,8 @@ namespace TorlaTo
                             catch (Exception ex)
                             {
                                 ToolsForm.writeLogo("linkLabel8_LinkClicked：", ex.ToString());
+                                sendsms = 2;
+                                Signaltimer.Start();
                             }
                             if (sms_id > 0)
                             {
@@ -109,6 +117,7 @@ namespace TorlaTo
                     catch (Exception ex)
                     {
                         ToolsForm.writeLogo("Smsfailresendtimer_Elapsed短信平台：", ex.ToString());
+                        sendsms1 = 2;
                     }
                     if (sendnum > 0)
                     {

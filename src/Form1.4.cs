@@ -23,12 +23,13 @@ namespace TorlaTo
 	{
 		private void Signaltimer_Elapsed(object sender, ElapsedEventArgs e)
 		{
+			GSMModem gSMModem = null;
 			try
 			{
 				if (!(label8.Text == "无sim卡"))
 				{
 					string text = "";
-					GSMModem gSMModem = new GSMModem("com10", btl);
+					gSMModem = new GSMModem("com10", btl);
 					if (signalgsm != 3 && resetSecond == 0)
 					{
 						gSMModem.Open();
@@ -216,6 +217,7 @@ namespace TorlaTo
 			catch (Exception ex)
 			{
 				ToolsForm.writeLogo("Signaltimer_Elapsed：", ex.ToString());
+				gSMModem?.Close();
 			}
 		}
 
@@ -524,6 +526,7 @@ namespace TorlaTo
 					catch (Exception ex)
 					{
 						ToolsForm.writeLogo("Smsfailresendtimer_Elapsed短信平台：", ex.ToString());
+						num = 2;
 					}
 					if (value > 0)
 					{
@@ -560,9 +563,15 @@ namespace TorlaTo
 								if (this.signalgsm == 0 && this.resetSecond == 0)
 								{
 									GSMModem gSMModem = new GSMModem("com10", this.btl);
-									num2 = gSMModem.Open();
-									num2 = gSMModem.SendMsg(value5, value6);
-									gSMModem.Close();
+									try
+									{
+										num2 = gSMModem.Open();
+										num2 = gSMModem.SendMsg(value5, value6);
+									}
+									finally
+									{
+										gSMModem.Close();
+									}
 								}
 								else
 								{
@@ -574,6 +583,8 @@ namespace TorlaTo
 						catch (Exception ex2)
 						{
 							ToolsForm.writeLogo("Smsfailresendtimer_Elapsed：", ex2.ToString());
+							num2 = 2;
+							Smsfailresendtimer.Start();
 						}
 						if (value4 > 0 && num2 != 7)
 						{

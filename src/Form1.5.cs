@@ -86,7 +86,7 @@ namespace TorlaTo
             byte[] encodedBytes = System.Text.Encoding.UTF8.GetBytes(str);
             for (int i = 0; i < encodedBytes.Length; i++)
             {
-                result.Append("%" + Convert.ToString(encodedBytes[i], 16));
+                result.Append("%" + encodedBytes[i].ToString("x2"));
             }
             return result.ToString();
         }
@@ -170,15 +170,18 @@ namespace TorlaTo
             try
             {
                 HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(url.ToString());
-                HttpWebResponse resp = (HttpWebResponse)req.GetResponse();
-                Stream stream = resp.GetResponseStream();
-                //获取内容   
-                Encoding myencoding = Encoding.GetEncoding("utf-8");
-                StreamReader reader = new StreamReader(stream, myencoding);
-                returnval = reader.ReadToEnd();
+                using (HttpWebResponse resp = (HttpWebResponse)req.GetResponse())
+                using (Stream stream = resp.GetResponseStream())
+                {
+                    //获取内容
+                    Encoding myencoding = Encoding.GetEncoding("utf-8");
+                    StreamReader reader = new StreamReader(stream, myencoding);
+                    returnval = reader.ReadToEnd();
+                }
             }
             catch (Exception)
             {
+                returnval = "";
             }
 
         }
@@ -272,6 +275,10 @@ namespace TorlaTo
                     {
                         cityName = cityName + MyCode.iso8859_gb2312(dsphone.Tables[0].Rows[0]["city"].ToString()) + ",";
                     }
+                    else
+                    {
+                        cityName = cityName + ",";
+                    }
                     dsphone.Dispose();
                 }
 
@@ -331,8 +338,9 @@ namespace TorlaTo
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ToolsForm.writeLogo("群发短信异常", ex.ToString());
             }
             return rlt;
         }
@@ -370,7 +378,7 @@ namespace TorlaTo
                                     content = fromcontent;
                                 else
                                     content = tocontent;
-                                int result = sendsmsat(currphone, content);
+                                int result = sendsmsat(ChState[nCh].phone, content);
                                 String SSMSqlok = "";
                                 SSMSqlok = "insert into tbl_sendsms(EnterID,content,phone,type,khname,kharea,sendtime,logdate,adduserid,state) values(@enterid,@content,@phone,@type,@khname,@kharea,@sendtime,@logdate,@adduserid,@state)";
                                 MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, SSMSqlok, new MySqlParameter[] { new MySqlParameter("@enterid", Enterid), new MySqlParameter("@content", MyCode.gb2312_iso8859(content)), new MySqlParameter("@phone", ChState[nCh].phone), new MySqlParameter("@type", ChState[nCh].type.ToString()), new MySqlParameter("@khname", vistorname), new MySqlParameter("@kharea", MyCode.gb2312_iso8859(ChState[nCh].area)), new MySqlParameter("@sendtime", DateTime.Now.ToString()), new MySqlParameter("@logdate", System.DateTime.Now.ToString("yyyy-MM-dd")), new MySqlParameter("@adduserid", ChInfo[nCh].UserID.ToString()), new MySqlParameter("@state", result) });
@@ -413,6 +421,7 @@ namespace TorlaTo
             catch (Exception ex)
             {
                 ToolsForm.writeLogo("sendsms发送短信", ex.Message);
+                Signaltimer.Start();
             }
         }
 
@@ -424,9 +433,15 @@ namespace TorlaTo
                 if (signalgsm == 0 && this.resetSecond == 0)
                 {
                     SMS.AppCode.GSMModem mmod = new SMS.AppCode.GSMModem("com10", btl); //打开COM10口
-                    iResult = mmod.Open();//'开了串口，发短信
-                    iResult = mmod.SendMsg(phone, content);//'发送短信
-                    mmod.Close();//发送完短信，关闭串口
+                    try
+                    {
+                        iResult = mmod.Open();//'开了串口，发短信
+                        iResult = mmod.SendMsg(phone, content);//'发送短信
+                    }
+                    finally
+                    {
+                        mmod.Close();//发送完短信，关闭串口
+                    }
                 }
                 else
                 {
@@ -482,7 +497,7 @@ namespace TorlaTo
                         {
                             string[] OneMes = AllMes[i].Replace("[r]", ",").Replace("[,]", ",").Split(',');//行记录替换
                             int xh = 0;//序号。取值范围0……2147483647
-                            if (OneMes.Length > 2)
+                            if (OneMes.Length > 4)
                             {
                                 if (!string.IsNullOrEmpty(OneMes[3].ToString()))
                                 {
@@ -542,21 +557,27 @@ namespace TorlaTo
                         if (signalgsm == 0 && this.resetSecond == 0)
                         {
                             SMS.AppCode.GSMModem mmod = new SMS.AppCode.GSMModem("com10", btl); //打开COM10口
-                            mmod.Open();//'开了串口，读短信
-
-                            ArrayList msgs = new ArrayList();
-                            msgs = mmod.GetAllCatMsg("");
-                            for (int i = 0; i < msgs.Count; i++)
+                            try
                             {
-                                string s = msgs[i].ToString();
-                                ToolsForm.writeLogo("短信列表" + i.ToString() + "=", msgs[i].ToString());
-                            }
+                                mmod.Open();//'开了串口，读短信
 
-                            if (msgs.Count > 0)
-                            {
-                                mmod.DelMsgByIndex();
+                                ArrayList msgs = new ArrayList();
+                                msgs = mmod.GetAllCatMsg("");
+                                for (int i = 0; i < msgs.Count; i++)
+                                {
+                                    string s = msgs[i].ToString();
+                                    ToolsForm.writeLogo("短信列表" + i.ToString() + "=", msgs[i].ToString());
+                                }
+
+                                if (msgs.Count > 0)
+                                {
+                                    mmod.DelMsgByIndex();
+                                }
                             }
-                            mmod.Close();
+                            finally
+                            {
+                                mmod.Close();
+                            }
                         }
                     }
                 }

@@ -89,7 +89,7 @@ namespace TorlaTo
                             }
                         }
                         catch (Exception ex) { ToolsForm.writeLogo("BackUpVoc", ex.ToString()); }
-                        if (BackDS.Tables[0].Rows[0]["IsBack"].ToString() == "1" && BackDS.Tables[0].Rows[0]["BackPath"].ToString() != "")
+                        if (BackDS != null && BackDS.Tables.Count > 0 && BackDS.Tables[0].Rows.Count > 0 && BackDS.Tables[0].Rows[0]["IsBack"].ToString() == "1" && BackDS.Tables[0].Rows[0]["BackPath"].ToString() != "")
                         {
                             //启用新线程备份语音文件
                             Task back = new Task(() =>
@@ -117,7 +117,7 @@ namespace TorlaTo
                                 }
                             }
                             catch (Exception ex) { ToolsForm.writeLogo("BackUpVoc", ex.ToString()); }
-                            if (BackDS.Tables[0].Rows[0]["IsBack"].ToString() == "1" && BackDS.Tables[0].Rows[0]["BackPath"].ToString() != "")
+                            if (BackDS != null && BackDS.Tables.Count > 0 && BackDS.Tables[0].Rows.Count > 0 && BackDS.Tables[0].Rows[0]["IsBack"].ToString() == "1" && BackDS.Tables[0].Rows[0]["BackPath"].ToString() != "")
                             {
                                 //启动新线程备份语音文件
                                 Thread thr = new Thread(BackUpVoc1);
@@ -164,7 +164,7 @@ namespace TorlaTo
                                 //提示报警后  10分钟不再提示
                                 showReportToPoliceRimindState = 1;
                                 label2.ForeColor = System.Drawing.Color.Red;
-                                if (PoliceRimindTime.ToString() == "0001/1/1 0:00:00" || (PoliceRimindTime.ToString() != "0001/1/1 0:00:00" && (DateTime.Now - PoliceRimindTime).Minutes > 10))
+                                if (PoliceRimindTime.ToString() == "0001/1/1 0:00:00" || (PoliceRimindTime.ToString() != "0001/1/1 0:00:00" && (DateTime.Now - PoliceRimindTime).TotalMinutes > 10))
                                 {
                                     if (showRimindState == 0)
                                     {
@@ -184,7 +184,7 @@ namespace TorlaTo
                                     }
                                 }
                                 //播放报警声音 每6s播放一次
-                                if ((DateTime.Now - playRimindTime).Seconds > 6)
+                                if ((DateTime.Now - playRimindTime).TotalSeconds > 6)
                                 {
                                     playRimindTime = DateTime.Now;
                                     try

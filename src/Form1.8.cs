@@ -109,9 +109,16 @@ namespace TorlaTo
             try
             {
                 GSMModem gSMModem = new GSMModem("com10", btl);
-                gSMModem.Open();
-                string text = gSMModem.TestGsm();
-                gSMModem.Close();
+                string text;
+                try
+                {
+                    gSMModem.Open();
+                    text = gSMModem.TestGsm();
+                }
+                finally
+                {
+                    gSMModem.Close();
+                }
                 if (text == "error" || text.Trim().Length == 15)
                 {
                     label3.BackColor = Color.Red;
@@ -137,9 +144,16 @@ namespace TorlaTo
             try
             {
                 GSMModem gSMModem = new GSMModem("com10", btl);
-                gSMModem.Open();
-                string text = gSMModem.ResetGsm();
-                gSMModem.Close();
+                string text;
+                try
+                {
+                    gSMModem.Open();
+                    text = gSMModem.ResetGsm();
+                }
+                finally
+                {
+                    gSMModem.Close();
+                }
                 ToolsForm.writeLogo("短信猫复位：", text);
                 label3.BackColor = Color.Gray;
                 label6.BackColor = Color.Yellow;
@@ -149,6 +163,7 @@ namespace TorlaTo
             catch (Exception ex)
             {
                 ToolsForm.writeLogo("短信猫复位：", ex.ToString());
+                MessageBox.Show("短信猫复位失败：" + ex.Message);
             }
         }
 
@@ -164,14 +179,20 @@ namespace TorlaTo
                 else
                 {
                     GSMModem g = new GSMModem("com10", btl);
-                    g.Open();
-                    string getsimid = g.GetGsm();
-                    ToolsForm.writeLogo("短信猫获取SIM标识：", getsimid);
-                    if (getsimid != "")
+                    try
                     {
-                        label8.Text = getsimid.Split(':')[1].Trim().Substring(1, 20);
+                        g.Open();
+                        string getsimid = g.GetGsm();
+                        ToolsForm.writeLogo("短信猫获取SIM标识：", getsimid);
+                        if (getsimid != "")
+                        {
+                            label8.Text = getsimid.Split(':')[1].Trim().Substring(1, 20);
+                        }
                     }
-                    g.Close();
+                    finally
+                    {
+                        g.Close();
+                    }
                 }
             }
             catch (Exception E)

@@ -240,16 +240,22 @@ namespace TorlaTo
         /// </summary>
         private string getmysqlpath()
         {
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("select PathName from Win32_Service where Name like '%mysql%'");
-            foreach (ManagementObject mo in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("select PathName from Win32_Service where Name like '%mysql%'"))
+            using (ManagementObjectCollection results = searcher.Get())
             {
-                string pathName = mo["PathName"].ToString();
-                int i = pathName.IndexOf("--defaults-file=");
-                if (i >= 0)
+                foreach (ManagementObject mo in results)
                 {
-                    string file = pathName.Substring(i + "--defaults-file=".Length).TrimStart('"');
-                    file = file.Substring(0, file.IndexOf(".ini") + 4);
-                    return System.IO.Path.GetDirectoryName(file) + System.IO.Path.DirectorySeparatorChar;
+                    using (mo)
+                    {
+                        string pathName = mo["PathName"].ToString();
+                        int i = pathName.IndexOf("--defaults-file=");
+                        if (i >= 0)
+                        {
+                            string file = pathName.Substring(i + "--defaults-file=".Length).TrimStart('"');
+                            file = file.Substring(0, file.IndexOf(".ini") + 4);
+                            return System.IO.Path.GetDirectoryName(file) + System.IO.Path.DirectorySeparatorChar;
+                        }
+                    }
                 }
             }
             return "";

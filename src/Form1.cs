@@ -239,7 +239,7 @@ namespace TorlaTo
 
                 if (SsmSetEvent(-1, -1, true, ref EventSet) == -1)
                 {
-
+                    ToolsForm.writeLogo("注册事件回调失败", "SsmSetEvent");
                 }
 
                 IniUtility.FilePath = "aofaxconfig.ini";
@@ -394,7 +394,8 @@ namespace TorlaTo
                     {
                         for (int i = 0; i < X1; i += X2)
                         {
-                            MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, "insert into call_status(no,channel) values(" + i + "," + i + ")");
+                            if (MyEnum.DBDB.GetCount("call_status", "no=" + i) == 0)
+                                MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, "insert into call_status(no,channel) values(" + i + "," + i + ")");
                         }
                     }
                     else
@@ -460,14 +461,21 @@ namespace TorlaTo
 
                 // 通道定义处理
                 ToolsForm.writeLogo("——获取通道绑定信息——", "——准备获取数据库绑定数据——Enterid:" + Enterid.ToString());
-                ds5 = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select no,phone,u.name as username,userid,TrunksType from tbl_channelbind b left join tbl_user u on b.Userid=u.logname where TrunksType=0 and b.enterid=" + Enterid);
-                foreach (DataRow dr in ds5.Tables[0].Rows)
+                try
                 {
-                    ToolsForm.writeLogo("——获取通道绑定信息——", "——no:" + dr["no"]?.ToString() + "，phone：" + dr["phone"].ToString() + "，username：" + dr["username"].ToString() + "，userid：" + dr["userid"].ToString() + "——");
-                    Chbind[Convert.ToInt16(dr["no"])].nIndex = Convert.ToInt16(dr["no"]);
-                    Chbind[Convert.ToInt16(dr["no"])].phone = dr["phone"].ToString();
-                    Chbind[Convert.ToInt16(dr["no"])].kfname = dr["username"].ToString();
-                    Chbind[Convert.ToInt16(dr["no"])].logname = dr["userid"].ToString();
+                    ds5 = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select no,phone,u.name as username,userid,TrunksType from tbl_channelbind b left join tbl_user u on b.Userid=u.logname where TrunksType=0 and b.enterid=" + Enterid);
+                    foreach (DataRow dr in ds5.Tables[0].Rows)
+                    {
+                        ToolsForm.writeLogo("——获取通道绑定信息——", "——no:" + dr["no"]?.ToString() + "，phone：" + dr["phone"].ToString() + "，username：" + dr["username"].ToString() + "，userid：" + dr["userid"].ToString() + "——");
+                        Chbind[Convert.ToInt16(dr["no"])].nIndex = Convert.ToInt16(dr["no"]);
+                        Chbind[Convert.ToInt16(dr["no"])].phone = dr["phone"].ToString();
+                        Chbind[Convert.ToInt16(dr["no"])].kfname = dr["username"].ToString();
+                        Chbind[Convert.ToInt16(dr["no"])].logname = dr["userid"].ToString();
+                    }
+                }
+                catch (Exception E)
+                {
+                    ToolsForm.writeLogo("——获取通道绑定信息失败——", E.Message);
                 }
 
                 try
@@ -483,14 +491,20 @@ namespace TorlaTo
                             string getsimid = "";
 
                             SMS.AppCode.GSMModem g = new SMS.AppCode.GSMModem("com10", 9600);
-                            g.Open();
-                            getsimid = g.GetGsm();
-                            ToolsForm.writeLogo("短信猫获取SIM标识：", getsimid);
-                            if (getsimid != "")
+                            try
                             {
-                                label8.Text = getsimid.Split(':')[1].Trim().Substring(1, 20);
+                                g.Open();
+                                getsimid = g.GetGsm();
+                                ToolsForm.writeLogo("短信猫获取SIM标识：", getsimid);
+                                if (getsimid != "")
+                                {
+                                    label8.Text = getsimid.Split(':')[1].Trim().Substring(1, 20);
+                                }
                             }
-                            g.Close();
+                            finally
+                            {
+                                g.Close();
+                            }
 
                         }
 

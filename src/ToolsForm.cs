@@ -40,6 +40,7 @@ namespace TorlaTo
             {
                 int index = random.Next(0, max);
                 numArray2[j] = numArray[index];
+                numArray[index] = numArray[--max];
                 str = str + numArray2[j].ToString();
             }
             return str;

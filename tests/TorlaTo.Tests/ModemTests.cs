@@ -3,6 +3,8 @@ using System.Data;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Windows.Forms;
 using MySql.Data.MySqlClient;
 using SMS.AppCode;
@@ -187,6 +189,79 @@ namespace TorlaTo.Tests
 
             modem.Close();
             Assert.Equal(new[] { "13800138000\t短信", "8613800138000\t" + Long }, Outbox());
+        }
+    }
+
+    /// <summary>Issue 15: a modem that is unplugged, answers short or meets a failing database.</summary>
+    public class ModemFaultTests
+    {
+        public ModemFaultTests()
+        {
+            Directory.SetCurrentDirectory(Behind.Work);
+            Behind.Clean("tbl_sendsms", "tbl_setsms");
+            File.Delete("com10");
+        }
+
+        [DllImport("libc")]
+        static extern int readlink(string path, byte[] buf, int size);
+
+        static string Link(string path)
+        {
+            byte[] b = new byte[256];
+            int n = readlink(path, b, b.Length);
+            return n < 0 ? "" : Encoding.ASCII.GetString(b, 0, n);
+        }
+
+        /// <summary>Whether this process still holds the modem's pseudo-terminal open.</summary>
+        static bool PortHeld(string pty) => Directory.GetFiles("/proc/self/fd").Any(f => Link(f) == pty);
+
+        static System.Timers.Timer Started(Form1 form, string timer)
+        {
+            System.Timers.Timer t = Behind.Get<System.Timers.Timer>(form, timer);
+            t.Start();
+            return t;
+        }
+
+        [Fact]
+        public void AnUnpluggedModemCountsTheResendAsFailedAndKeepsTheTimersRunning()
+        {
+            Behind.Sql("insert into tbl_sendsms(phone,content,state,logdate) values('13800138000','x',2,curdate())");
+            Form1 form = Behind.NewForm();
+            Behind.Get<Label>(form, "label8").Text = "89860012345678901234";
+            System.Timers.Timer signal = Started(form, "Signaltimer"), resend = Started(form, "Smsfailresendtimer");
+
+            Behind.Call(form, "linkLabel8_LinkClicked", null, null);
+            Assert.True(signal.Enabled);
+            Behind.Call(form, "Smsfailresendtimer_Elapsed", null, null);
+            Assert.True(resend.Enabled);
+            signal.Stop();
+            resend.Stop();
+
+            DataRow r = Behind.Rows("select state,resendnum from tbl_sendsms").Rows[0];
+            Assert.Equal(new[] { 2, 2 }, new[] { Convert.ToInt32(r["state"]), Convert.ToInt32(r["resendnum"]) });
+        }
+
+        [Fact]
+        public void TheModemIsClosedWhenItsSimIdIsShortOrTheDatabaseFails()
+        {
+            Environment.SetEnvironmentVariable("MODEM_ICCID", "8986");
+            using (StandIns modem = new StandIns())
+            {
+                modem.Modem();
+                Environment.SetEnvironmentVariable("MODEM_ICCID", null);
+                string pty = Link("com10");
+                Form1 form = Behind.NewForm();
+                Behind.Get<Label>(form, "label8").Text = "x";
+
+                Behind.Call(form, "linkLabel7_LinkClicked", null, null);
+                Assert.Equal("x", Behind.Get<Label>(form, "label8").Text);
+                Assert.False(PortHeld(pty));
+
+                MyEnum.DBDB.ConnectionString = "server=127.0.0.1;port=1;database=RENROVELTalk;uid=RENROVEL;pwd=x;";
+                Behind.Call(form, "Signaltimer_Elapsed", null, null);
+                MyEnum.DBDB.ConnectionString = Behind.ConnectionString;
+                Assert.False(PortHeld(pty));
+            }
         }
     }
 }

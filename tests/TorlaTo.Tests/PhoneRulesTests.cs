@@ -1,3 +1,4 @@
+using System.Linq;
 using MySql.Data.MySqlClient;
 using Xunit;
 
@@ -55,6 +56,13 @@ namespace TorlaTo.Tests
             Assert.Equal("未知区域", Region("", "13900139000"));
             Assert.Equal("本地号码", Region("", "28888888"));
             Assert.Equal("未知区域", Region("", "P1"));
+        }
+
+        [Fact]
+        public void GetRandomDrawsEachNumberOnce()
+        {
+            string digits = (string)Behind.Static(Behind.Tools, "GetRandom", 0, 10, 10);
+            Assert.Equal("0123456789", string.Concat(digits.OrderBy(c => c)));
         }
 
         [Theory]

@@ -68,14 +68,14 @@ namespace TorlaTo.Tests
             Behind.Sql("insert into tbl_telsource(num,city) values('1380013',@a),('1390013',@b)", new MySqlParameter("@a", MyCode.gb2312_iso8859("广东深圳")), new MySqlParameter("@b", MyCode.gb2312_iso8859("江苏南京")));
             Form1 form = PlatformForm();
 
-            Assert.Equal(1, form.SendSMSInfo("13800138000,13900139000", "群发", "admin"));
+            Assert.Equal(1, form.SendSMSInfo("13800138000,13700137000,13900139000", "群发", "admin"));
             Password("wrong");
             Assert.Equal(2, form.SendSMSInfo("13800138000,13900139000", "群发", "admin"));
 
             DataTable t = Behind.Rows("select phone,kharea,state,adduserid from tbl_sendsms order by id");
-            Assert.Equal(new[] { "13800138000 广东深圳 1", "13900139000 江苏南京 1", "13800138000 广东深圳 2", "13900139000 江苏南京 2" },
+            Assert.Equal(new[] { "13800138000 广东深圳 1", "13700137000  1", "13900139000 江苏南京 1", "13800138000 广东深圳 2", "13900139000 江苏南京 2" },
                 t.Rows.Cast<DataRow>().Select(r => r["phone"] + " " + Behind.Gb(r["kharea"].ToString()) + " " + r["state"]));
-            Assert.Equal(new[] { "13800138000,13900139000\t群发" }, File.ReadAllLines("platform-sent.txt"));
+            Assert.Equal(new[] { "13800138000,13700137000,13900139000\t群发" }, File.ReadAllLines("platform-sent.txt"));
         }
 
         [Fact]

@@ -42,16 +42,17 @@ namespace TorlaTo.Tests
         [Fact]
         public void UpdateChannelStateFillsPhoneRegionCustomerAndLastAgent()
         {
-            Behind.Board("0 3 0 -", "1 3 1 13800138000", "2 3 0 -", "3 3 0 -");
+            Behind.Board("0 3 0 -", "1 3 1 13800138000", "2 3 -1 -", "3 3 0 -");
             Behind.Sql("insert into tbl_telsource(num,city) values('1380013',@c)", new MySqlParameter("@c", MyCode.gb2312_iso8859("广东深圳")));
             Behind.Sql("insert into tbl_vistor(vistorid,name,callnum,remark,Mobilephone) values('V1',@n,3,@r,'13800138000')", new MySqlParameter("@n", MyCode.gb2312_iso8859("张三")), new MySqlParameter("@r", MyCode.gb2312_iso8859("老客户")));
             Behind.Sql("insert into tbl_callrecord(phone,Kfname,logdate) values('13800138000',@k,curdate())", new MySqlParameter("@k", MyCode.gb2312_iso8859("李四")));
             Form1 form = Behind.NewForm();
-            Behind.SetCh(form, "ChState", 1, "area", "");
+            Behind.SetCh(form, "ChState", 1, "area", "江苏南京");
 
             form.UpdateChannelState();
 
             Assert.Equal("13800138000", Behind.Ch(form, "ChState", 1, "phone"));
+            Assert.Equal("88888888", Behind.Ch(form, "ChState", 2, "phone"));
             Assert.Equal("广东深圳", Behind.Ch(form, "ChState", 1, "area"));
             Assert.Equal("张三", Behind.Ch(form, "ChState", 1, "khname"));
             Assert.Equal("V1", Behind.Ch(form, "ChState", 1, "vistorid"));

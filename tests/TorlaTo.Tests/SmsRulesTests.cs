@@ -184,13 +184,19 @@ namespace TorlaTo.Tests
         [Fact]
         public void SendsmsSendsTheContentOfTheCallsDirectionWithTheAgentsNumber()
         {
-            SetSms("fromcontent,tocontent,fromsuffix,tosuffix", "@f,@t,1,0", new MySqlParameter("@f", MyCode.gb2312_iso8859("来电感谢")), new MySqlParameter("@t", MyCode.gb2312_iso8859("去电感谢")));
             User(1 | 16);
             Form1 form = CallForm(0);
-            Behind.Set(form, "currphone", Mobile);
+            Behind.Set(form, "currphone", "9" + Mobile);
+            System.Timers.Timer signal = Behind.Get<System.Timers.Timer>(form, "Signaltimer");
+            signal.Start();
+            Behind.Call(form, "sendsms", 1);
+            Assert.True(signal.Enabled);
+            signal.Stop();
+            SetSms("fromcontent,tocontent,fromsuffix,tosuffix", "@f,@t,1,0", new MySqlParameter("@f", MyCode.gb2312_iso8859("来电感谢")), new MySqlParameter("@t", MyCode.gb2312_iso8859("去电感谢")));
 
             Behind.Call(form, "sendsms", 1);
             Behind.SetCh(form, "ChState", 1, "type", 2);
+            Behind.SetCh(form, "ChState", 1, "phone", "9" + Mobile);
             Behind.Call(form, "sendsms", 1);
             User(1, 2);
             Behind.Call(form, "sendsms", 1);

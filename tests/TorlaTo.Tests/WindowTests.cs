@@ -95,6 +95,8 @@ namespace TorlaTo.Tests
             Query(() => Control<RadioButton>(q, "lesst").Checked = true, 1);
             Query(() => { minutes.Text = "0.5"; Control<RadioButton>(q, "equalt").Checked = true; }, 1);
             Assert.Equal(new[] { "010*****666" }, Column(q, "phone"));
+            minutes.Text = "一分钟";
+            Assert.Equal(new[] { "通话时长请输入数字！" }, Behind.Boxes(() => Behind.Call(q, "button2_Click", null, EventArgs.Empty)));
 
             q.isphonehide = 1;
             Query(() => minutes.Text = "", 3);
