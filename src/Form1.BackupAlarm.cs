@@ -450,7 +450,7 @@ namespace TorlaTo
                 {
                     if (nLine == 2 || nLine == 4)
                     {
-                        MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, "update call_status set status=2 where no=" + this.ksjak(i).ToString());
+                        MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, "update call_status set status=2 where no=" + this.GetStatusNo(i).ToString());
                     }
                     else
                     {
@@ -461,7 +461,7 @@ namespace TorlaTo
                 {
                     if (nLine == 2 || nLine == 4)
                     {
-                        MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, "update call_status set status=0 where no=" + this.ksjak(i).ToString());
+                        MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, "update call_status set status=0 where no=" + this.GetStatusNo(i).ToString());
                     }
                     else
                     {

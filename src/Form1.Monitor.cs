@@ -14,16 +14,16 @@ namespace TorlaTo
         [STAThread]
         static void Main()
         {
-            int aa = 0;
+            int processCount = 0;
             Process[] pro = Process.GetProcesses();//获取那些应用程序的实例；  
             foreach (Process p in pro)
             {
                 if (p.ProcessName == "TorlaTo")
                 {
-                    aa = aa + 1;
+                    processCount = processCount + 1;
                 }
             }
-            if (aa > 1)
+            if (processCount > 1)
             {
                 return;
             }
@@ -583,7 +583,7 @@ namespace TorlaTo
                             }
                             if (nLine == 2 || nLine == 4)
                             {
-                                MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, "update call_status set status=1,type=1,phone=@phone,kharea=@kharea,callnum=" + ChState[nCh].callnum.ToString() + ",remark=@remark,vistorname=@vistorname,lastusername=@lastusername,vistorid=@vistorid where no = " + ksjak(nCh).ToString(), new MySqlParameter[] { new MySqlParameter("@phone", ToolsForm.outphone(ipcode, ChState[nCh].phone.Split(new char[] { '\0' })[0])), new MySqlParameter("@kharea", MyCode.gb2312_iso8859(ChState[nCh].area)), new MySqlParameter("@remark", MyCode.gb2312_iso8859(ChState[nCh].remark)), new MySqlParameter("@vistorname", MyCode.gb2312_iso8859(ChState[nCh].khname)), new MySqlParameter("@lastusername", MyCode.gb2312_iso8859(ChState[nCh].lastkfname)), new MySqlParameter("@vistorid", ChState[nCh].vistorid) });
+                                MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, "update call_status set status=1,type=1,phone=@phone,kharea=@kharea,callnum=" + ChState[nCh].callnum.ToString() + ",remark=@remark,vistorname=@vistorname,lastusername=@lastusername,vistorid=@vistorid where no = " + GetStatusNo(nCh).ToString(), new MySqlParameter[] { new MySqlParameter("@phone", ToolsForm.outphone(ipcode, ChState[nCh].phone.Split(new char[] { '\0' })[0])), new MySqlParameter("@kharea", MyCode.gb2312_iso8859(ChState[nCh].area)), new MySqlParameter("@remark", MyCode.gb2312_iso8859(ChState[nCh].remark)), new MySqlParameter("@vistorname", MyCode.gb2312_iso8859(ChState[nCh].khname)), new MySqlParameter("@lastusername", MyCode.gb2312_iso8859(ChState[nCh].lastkfname)), new MySqlParameter("@vistorid", ChState[nCh].vistorid) });
                             }
                             else
                             {
@@ -602,36 +602,36 @@ namespace TorlaTo
 
         #endregion
 
-        public int ksjak(int i)
+        public int GetStatusNo(int i)
         {
-            int yy = -1;
+            int no = -1;
             if (nLine == 2)
             {
                 if (i == 1)
                 {
-                    yy = 2;
+                    no = 2;
                 }
                 else
-                    yy = 0;
+                    no = 0;
             }
             else if (nLine == 4)
             {
                 if (i == 1)
                 {
-                    yy = 2;
+                    no = 2;
                 }
                 else if (i == 2)
                 {
-                    yy = 4;
+                    no = 4;
                 }
                 else if (i == 3)
                 {
-                    yy = 6;
+                    no = 6;
                 }
                 else
-                    yy = 0;
+                    no = 0;
             }
-            return yy;
+            return no;
         }
     }
 }

@@ -225,7 +225,7 @@ namespace TorlaTo
 		{
 			try
 			{
-				g<string> data = new g<string>(PDUStr);
+				PduRequest<string> data = new PduRequest<string>(PDUStr);
 				string text = JsonConvert.SerializeObject(data) ?? "";
 				string text2 = "";
 				if (WebConfigurationManager.AppSettings["nodejsURL"] != null)

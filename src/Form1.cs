@@ -550,7 +550,7 @@ namespace TorlaTo
                 {
                     if (nLine == 2 || nLine == 4)
                     {
-                        MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, "update call_status set status=1,phone='',kharea='',end=0,username='',callnum=0,remark='',vistorname='',lastupdate=" + ConvertTime.To_time_t(System.DateTime.Now) + " where no = " + ksjak(nCh));
+                        MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, "update call_status set status=1,phone='',kharea='',end=0,username='',callnum=0,remark='',vistorname='',lastupdate=" + ConvertTime.To_time_t(System.DateTime.Now) + " where no = " + GetStatusNo(nCh));
                     }
                     else
                     {
@@ -563,7 +563,7 @@ namespace TorlaTo
                 {
                     if (nLine == 2 || nLine == 4)
                     {
-                        MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, "update call_status set status=1,phone='',kharea='',start=" + ConvertTime.To_time_t(System.DateTime.Now) + ",end=0,username='',callnum=0,remark='',vistorname='',lastupdate=" + ConvertTime.To_time_t(System.DateTime.Now) + " where no = " + ksjak(nCh));
+                        MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, "update call_status set status=1,phone='',kharea='',start=" + ConvertTime.To_time_t(System.DateTime.Now) + ",end=0,username='',callnum=0,remark='',vistorname='',lastupdate=" + ConvertTime.To_time_t(System.DateTime.Now) + " where no = " + GetStatusNo(nCh));
                     }
                     else
                     {
@@ -661,7 +661,7 @@ namespace TorlaTo
                     ToolsForm.writeLogo(nCh, "——启动录音——", "——录音名：" + szFile + "——");
                     if (nLine == 2 || nLine == 4)
                     {
-                        MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, "update call_status set voicename=@voicename,lastupdate=" + ConvertTime.To_time_t(DateTime.Now) + " where no = " + ksjak(nCh), new MySqlParameter("@voicename", szFile));
+                        MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, "update call_status set voicename=@voicename,lastupdate=" + ConvertTime.To_time_t(DateTime.Now) + " where no = " + GetStatusNo(nCh), new MySqlParameter("@voicename", szFile));
                     }
                     else
                     {

@@ -45,7 +45,7 @@ namespace TorlaTo.Tests
             return Directory.GetCurrentDirectory();
         }
 
-        /// <summary>A 4-line licence on board model 10: channels 0 to 7 scanned, call_status numbered by ksjak.</summary>
+        /// <summary>A 4-line licence on board model 10: channels 0 to 7 scanned, call_status numbered by GetStatusNo.</summary>
         public static Form1 NewForm(int lines = 4)
         {
             MyEnum.DBDB.ConnectionString = ConnectionString;

@@ -71,10 +71,10 @@ namespace TorlaTo.Tests
         [InlineData(4, 2, 4)]
         [InlineData(4, 3, 6)]
         [InlineData(8, 3, -1)]
-        public void KsjakNumbersTheLinesOfTwoAndFourLineBoards(int lines, int ch, int expected)
+        public void GetStatusNoNumbersTheLinesOfTwoAndFourLineBoards(int lines, int ch, int expected)
         {
             Form1 form = Behind.NewForm(lines);
-            Assert.Equal(expected, form.ksjak(ch));
+            Assert.Equal(expected, form.GetStatusNo(ch));
         }
 
         [Theory]

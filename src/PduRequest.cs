@@ -3,11 +3,11 @@ namespace TorlaTo
     /// <summary>
     /// PDU解码服务的请求体
     /// </summary>
-    public class g<T>
+    public class PduRequest<T>
     {
         public T data { get; set; }
 
-        public g(T data)
+        public PduRequest(T data)
         {
             this.data = data;
         }
