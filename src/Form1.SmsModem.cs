@@ -26,31 +26,29 @@ namespace TorlaTo
 			GSMModem gSMModem = null;
 			try
 			{
-				if (!(label8.Text == "无sim卡"))
+				if (label8.Text != "无sim卡")
 				{
-					string text = "";
+					string signal = "";
 					gSMModem = new GSMModem("com10", btl);
 					if (signalgsm != 3 && resetSecond == 0)
 					{
 						gSMModem.Open();
-						StringBuilder stringBuilder = null;
-						stringBuilder = new StringBuilder();
-						stringBuilder.Length = 0;
+						StringBuilder stringBuilder = new StringBuilder();
 						stringBuilder.Append("select IfOpenVoiceGroupCall,IfOpenTrip,ifOpenReceiveSMS,IfOpenblacklist,SelectIntervalTime from tbl_setsms where enterid=");
 						stringBuilder.Append(Enterid);
-						DataSet dataSet = MyEnum.DBDB.ExecuteQuery(CommandType.Text, stringBuilder.ToString(), new MySqlParameter[0]);
+						DataSet dataSet = MyEnum.DBDB.ExecuteQuery(CommandType.Text, stringBuilder.ToString());
 						if (dataSet != null && dataSet.Tables.Count > 0)
 						{
 							foreach (DataRow dataRow in dataSet.Tables[0].Rows)
 							{
 								if (dataRow["ifOpenReceiveSMS"].ToString() == "1")
 								{
-									string text2 = "0";
+									string decodeType = "0";
 									if (WebConfigurationManager.AppSettings["DecodeCatPDUType"] != null)
 									{
-										text2 = WebConfigurationManager.AppSettings["DecodeCatPDUType"].ToString();
+										decodeType = WebConfigurationManager.AppSettings["DecodeCatPDUType"];
 									}
-									if (text2 == "1")
+									if (decodeType == "1")
 									{
 										List<string> list = gSMModem.ReceiveAllCatMsgByNodeJsRequest();
 										for (int i = 0; i < list.Count; i++)
@@ -61,91 +59,62 @@ namespace TorlaTo
 									}
 									else
 									{
-										ArrayList allCatMsg = new ArrayList();
-										allCatMsg = gSMModem.GetAllCatMsg("");
+										ArrayList allCatMsg = gSMModem.GetAllCatMsg("");
 										for (int j = 0; j < allCatMsg.Count; j++)
 										{
-											string text3 = allCatMsg[j].ToString();
-											string text4 = text3.Split(new char[]
+											string msg = allCatMsg[j].ToString();
+											string smsc = msg.Split(',')[1];
+											if (smsc.StartsWith("86"))
 											{
-												','
-											})[1];
-											if (text4.StartsWith("86"))
-											{
-												text4 = text4.Substring(2);
+												smsc = smsc.Substring(2);
 											}
-											string text5 = text3.Split(new char[]
+											string fromPhone = msg.Split(',')[2];
+											if (fromPhone.StartsWith("86"))
 											{
-												','
-											})[2];
-											if (text5.StartsWith("86"))
-											{
-												text5 = text5.Substring(2);
+												fromPhone = fromPhone.Substring(2);
 											}
-											string text6 = text3.Split(new char[]
+											string sendtime = msg.Split(',')[3];
+											string logdate = sendtime.Substring(0, 4) + "-" + sendtime.Substring(4, 2) + "-" + sendtime.Substring(6, 2);
+											sendtime = sendtime.Substring(0, 4) + "-" + sendtime.Substring(4, 2) + "-" + sendtime.Substring(6, 2) + " " + sendtime.Substring(8, 2) + ":" + sendtime.Substring(10, 2) + ":" + sendtime.Substring(12, 2);
+											string content = msg.Split(',')[4];
+											string area = "";
+											string phone = ToolsForm.CheckPhone(ToolsForm.outphone(ipcode, fromPhone));
+											if (phone.Length > 2)
 											{
-												','
-											})[3];
-											string text7 = text6.Substring(0, 4) + "-" + text6.Substring(4, 2) + "-" + text6.Substring(6, 2);
-											text6 = string.Concat(new string[]
-											{
-												text6.Substring(0, 4),
-												"-",
-												text6.Substring(4, 2),
-												"-",
-												text6.Substring(6, 2),
-												" ",
-												text6.Substring(8, 2),
-												":",
-												text6.Substring(10, 2),
-												":",
-												text6.Substring(12, 2)
-											});
-											string text8 = text3.Split(new char[]
-											{
-												','
-											})[4];
-											string text9 = "";
-											string text10 = text5;
-											text10 = ToolsForm.CheckPhone(ToolsForm.outphone(ipcode, text10));
-											if (text10.Length > 2)
-											{
-												if (ToolsForm.GetPhoneRegion(ipcode, text10.Substring(0, 3)) != "")
+												if (ToolsForm.GetPhoneRegion(ipcode, phone.Substring(0, 3)) != "")
 												{
-													text9 = ToolsForm.GetPhoneRegion(ipcode, text10.Substring(0, 3));
+													area = ToolsForm.GetPhoneRegion(ipcode, phone.Substring(0, 3));
 												}
-												if (text9 == "" && text10.Length >= 5)
+												if (area == "" && phone.Length >= 5)
 												{
-													if (ToolsForm.GetPhoneRegion(ipcode, text10.Substring(0, 5)) != "")
+													if (ToolsForm.GetPhoneRegion(ipcode, phone.Substring(0, 5)) != "")
 													{
-														text9 = ToolsForm.GetPhoneRegion(ipcode, text10.Substring(0, 5));
+														area = ToolsForm.GetPhoneRegion(ipcode, phone.Substring(0, 5));
 													}
 												}
-												if (text9 == "" && text10.Length >= 6)
+												if (area == "" && phone.Length >= 6)
 												{
-													if (ToolsForm.GetPhoneRegion(ipcode, text10.Substring(0, 6)) != "")
+													if (ToolsForm.GetPhoneRegion(ipcode, phone.Substring(0, 6)) != "")
 													{
-														text9 = ToolsForm.GetPhoneRegion(ipcode, text10.Substring(0, 6));
+														area = ToolsForm.GetPhoneRegion(ipcode, phone.Substring(0, 6));
 													}
 												}
-												if (text9 == "" && text10.Length >= 8)
+												if (area == "" && phone.Length >= 8)
 												{
-													if (ToolsForm.GetPhoneRegion(ipcode, text10.Substring(0, 8)) != "未知区域")
+													if (ToolsForm.GetPhoneRegion(ipcode, phone.Substring(0, 8)) != "未知区域")
 													{
-														text9 = ToolsForm.GetPhoneRegion(ipcode, text10.Substring(0, 8));
+														area = ToolsForm.GetPhoneRegion(ipcode, phone.Substring(0, 8));
 													}
 												}
-												if (text9 == "" && text10.Length >= 11)
+												if (area == "" && phone.Length >= 11)
 												{
-													if (ToolsForm.GetPhoneRegion(ipcode, text10.Substring(0, 11)) != "未知区域")
+													if (ToolsForm.GetPhoneRegion(ipcode, phone.Substring(0, 11)) != "未知区域")
 													{
-														text9 = ToolsForm.GetPhoneRegion(ipcode, text10.Substring(0, 11));
+														area = ToolsForm.GetPhoneRegion(ipcode, phone.Substring(0, 11));
 													}
 												}
 											}
-											string value = text9;
 											string sql = "insert into tbl_sendsms(EnterID,content,phone,type,khname,kharea,sendtime,logdate,adduserid,state) values(@EnterID,@content,@phone,@type,@khname,@kharea,@sendtime,@logdate,@adduserid,1);";
-											object obj = "";
 											using (MySqlConnection mySqlConnection = new MySqlConnection(MyEnum.DBDB.ConnectionString))
 											{
 												mySqlConnection.Open();
@@ -162,16 +131,16 @@ namespace TorlaTo
 														commandInfo.Parameters.AddWithValue("@sendtime", "2");
 														commandInfo.Parameters.AddWithValue("@logdate", "2");
 														commandInfo.Parameters.AddWithValue("@adduserid", "2");
-														commandInfo.Parameters["@EnterID"].Value = (this.Enterid.ToString() ?? "");
-														commandInfo.Parameters["@content"].Value = MyCode.ConvertBaseStr(text8);
-														commandInfo.Parameters["@phone"].Value = text5;
+														commandInfo.Parameters["@EnterID"].Value = this.Enterid.ToString();
+														commandInfo.Parameters["@content"].Value = MyCode.ConvertBaseStr(content);
+														commandInfo.Parameters["@phone"].Value = fromPhone;
 														commandInfo.Parameters["@type"].Value = "5";
-														commandInfo.Parameters["@khname"].Value = this.getvistorid(text5, 1);
-														commandInfo.Parameters["@kharea"].Value = MyCode.gb2312_iso8859(value);
-														commandInfo.Parameters["@sendtime"].Value = text6;
-														commandInfo.Parameters["@logdate"].Value = text7;
+														commandInfo.Parameters["@khname"].Value = this.getvistorid(fromPhone, 1);
+														commandInfo.Parameters["@kharea"].Value = MyCode.gb2312_iso8859(area);
+														commandInfo.Parameters["@sendtime"].Value = sendtime;
+														commandInfo.Parameters["@logdate"].Value = logdate;
 														commandInfo.Parameters["@adduserid"].Value = "";
-														obj = commandInfo.ExecuteNonQuery();
+														commandInfo.ExecuteNonQuery();
 													}
 													mySqlTransaction.Commit();
 												}
@@ -182,9 +151,9 @@ namespace TorlaTo
 								}
 							}
 						}
-						text = gSMModem.TestGsm();
+						signal = gSMModem.TestGsm();
 						gSMModem.Close();
-						if (text == "error" || text.Trim().Length == 15)
+						if (signal == "error" || signal.Trim().Length == 15)
 						{
 							this.signalgsm++;
 							this.label3.BackColor = Color.Red;
@@ -208,7 +177,7 @@ namespace TorlaTo
 							this.label6.BackColor = Color.Yellow;
 							this.label7.BackColor = Color.Gray;
 							gSMModem.Open();
-							text = gSMModem.ResetGsm();
+							signal = gSMModem.ResetGsm();
 							gSMModem.Close();
 						}
 					}
@@ -226,85 +195,85 @@ namespace TorlaTo
 			try
 			{
 				PduRequest<string> data = new PduRequest<string>(PDUStr);
-				string text = JsonConvert.SerializeObject(data) ?? "";
-				string text2 = "";
+				string body = JsonConvert.SerializeObject(data);
+				string nodejsURL = "";
 				if (WebConfigurationManager.AppSettings["nodejsURL"] != null)
 				{
-					text2 = WebConfigurationManager.AppSettings["nodejsURL"].ToString();
+					nodejsURL = WebConfigurationManager.AppSettings["nodejsURL"];
 				}
-				if (text2 != "")
+				if (nodejsURL != "")
 				{
-					string json = this.sendPostByRestClient(text2, text);
+					string json = this.sendPostByRestClient(nodejsURL, body);
 					ToolsForm.writeLogo("——结果——", "——跟踪——" + json);
 					if (json != "")
 					{
-						IDictionary<string, object> dictionary = JsonConvert.DeserializeObject<IDictionary<string, object>>(json);
-						if (dictionary.Count > 0 && dictionary.ContainsKey("data"))
+						IDictionary<string, object> result = JsonConvert.DeserializeObject<IDictionary<string, object>>(json);
+						if (result.Count > 0 && result.ContainsKey("data"))
 						{
-							object obj = dictionary["data"];
-							if (obj.ToString() != "-1")
+							object decoded = result["data"];
+							if (decoded.ToString() != "-1")
 							{
-								IDictionary<string, object> dictionary2 = JsonConvert.DeserializeObject<IDictionary<string, object>>(obj.ToString());
-								pduSMSCatModel pduSMSCatModel = new pduSMSCatModel();
-								if (dictionary2.ContainsKey("_address"))
+								IDictionary<string, object> sms = JsonConvert.DeserializeObject<IDictionary<string, object>>(decoded.ToString());
+								pduSMSCatModel model = new pduSMSCatModel();
+								if (sms.ContainsKey("_address"))
 								{
-									IDictionary<string, object> dictionary3 = JsonConvert.DeserializeObject<IDictionary<string, object>>(dictionary2["_address"].ToString());
-									if (dictionary3.ContainsKey("_phone"))
+									IDictionary<string, object> address = JsonConvert.DeserializeObject<IDictionary<string, object>>(sms["_address"].ToString());
+									if (address.ContainsKey("_phone"))
 									{
-										pduSMSCatModel.phone = dictionary3["_phone"].ToString();
+										model.phone = address["_phone"].ToString();
 									}
 								}
-								if (dictionary2.ContainsKey("_data"))
+								if (sms.ContainsKey("_data"))
 								{
-									IDictionary<string, object> dictionary4 = JsonConvert.DeserializeObject<IDictionary<string, object>>(dictionary2["_data"].ToString());
-									if (dictionary4.ContainsKey("_parts"))
+									IDictionary<string, object> userData = JsonConvert.DeserializeObject<IDictionary<string, object>>(sms["_data"].ToString());
+									if (userData.ContainsKey("_parts"))
 									{
-										List<IDictionary<string, object>> list = JsonConvert.DeserializeObject<List<IDictionary<string, object>>>(dictionary4["_parts"].ToString());
-										if (list.Count > 0)
+										List<IDictionary<string, object>> parts = JsonConvert.DeserializeObject<List<IDictionary<string, object>>>(userData["_parts"].ToString());
+										if (parts.Count > 0)
 										{
-											IDictionary<string, object> dictionary5 = list[0];
-											if (dictionary5.ContainsKey("text"))
+											IDictionary<string, object> part = parts[0];
+											if (part.ContainsKey("text"))
 											{
-												pduSMSCatModel.content = dictionary5["text"].ToString();
+												model.content = part["text"].ToString();
 											}
-											if (dictionary5.ContainsKey("header"))
+											if (part.ContainsKey("header"))
 											{
-												IDictionary<string, object> dictionary6 = JsonConvert.DeserializeObject<IDictionary<string, object>>(dictionary5["header"].ToString());
-												if (dictionary6.ContainsKey("POINTER"))
+												IDictionary<string, object> header = JsonConvert.DeserializeObject<IDictionary<string, object>>(part["header"].ToString());
+												if (header.ContainsKey("POINTER"))
 												{
-													pduSMSCatModel.ReceiveSMSId = Convert.ToInt32(dictionary6["POINTER"].ToString());
+													model.ReceiveSMSId = Convert.ToInt32(header["POINTER"].ToString());
 												}
-												if (dictionary6.ContainsKey("SEGMENTS"))
+												if (header.ContainsKey("SEGMENTS"))
 												{
-													pduSMSCatModel.total = Convert.ToInt32(dictionary6["SEGMENTS"].ToString());
+													model.total = Convert.ToInt32(header["SEGMENTS"].ToString());
 												}
-												if (dictionary6.ContainsKey("CURRENT"))
+												if (header.ContainsKey("CURRENT"))
 												{
-													pduSMSCatModel.index = Convert.ToInt32(dictionary6["CURRENT"].ToString());
+													model.index = Convert.ToInt32(header["CURRENT"].ToString());
 												}
 											}
 										}
 									}
 								}
-								if (dictionary2.ContainsKey("_serviceCenterTimeStamp"))
+								if (sms.ContainsKey("_serviceCenterTimeStamp"))
 								{
-									IDictionary<string, object> dictionary7 = JsonConvert.DeserializeObject<IDictionary<string, object>>(dictionary2["_serviceCenterTimeStamp"].ToString());
-									if (dictionary7.ContainsKey("time"))
+									IDictionary<string, object> timeStamp = JsonConvert.DeserializeObject<IDictionary<string, object>>(sms["_serviceCenterTimeStamp"].ToString());
+									if (timeStamp.ContainsKey("time"))
 									{
-										pduSMSCatModel.submittime = this.unixTimeToTime(dictionary7["time"].ToString());
-										pduSMSCatModel.logdate = Convert.ToDateTime(pduSMSCatModel.submittime).ToString("yyyy-MM-dd");
+										model.submittime = this.unixTimeToTime(timeStamp["time"].ToString());
+										model.logdate = Convert.ToDateTime(model.submittime).ToString("yyyy-MM-dd");
 									}
 								}
-								if (pduSMSCatModel.total == 1)
+								if (model.total == 1)
 								{
-									this.addCatSMSMessage(pduSMSCatModel, 0);
+									this.addCatSMSMessage(model, 0);
 								}
 								else
 								{
-									this.pduSMSCatModellist.Add(pduSMSCatModel);
-									if (this.pduSMSCatModellist.FindAll((pduSMSCatModel c) => c.ReceiveSMSId == pduSMSCatModel.ReceiveSMSId).Count == pduSMSCatModel.total)
+									this.pduSMSCatModellist.Add(model);
+									if (this.pduSMSCatModellist.FindAll(c => c.ReceiveSMSId == model.ReceiveSMSId).Count == model.total)
 									{
-										this.addCatSMSMessage(pduSMSCatModel, 1);
+										this.addCatSMSMessage(model, 1);
 									}
 								}
 							}
@@ -321,7 +290,6 @@ namespace TorlaTo
 		public string sendPostByRestClient(string url, string jsonStr)
 		{
 			ToolsForm.writeLogo("sendPostByRestClient()，POST请求", "——调用接口开始——url：" + url + "，jsonStr：" + jsonStr);
-			string result;
 			try
 			{
 				RestClient client = new RestClient(url);
@@ -330,22 +298,20 @@ namespace TorlaTo
 				request.AddHeader("Content-Type", "application/json");
 				request.AddParameter("application/json", jsonStr, ParameterType.RequestBody);
 				IRestResponse restResponse = client.Execute(request);
-				result = restResponse.Content;
-				return result;
+				return restResponse.Content;
 			}
 			catch (Exception ex)
 			{
 				ToolsForm.writeLogo("sendPostByRestClient()，POST请求", "——异常——" + ex.ToString());
 			}
-			result = "";
-			return result;
+			return "";
 		}
 
 		public string unixTimeToTime(string timeStamp)
 		{
 			DateTime dateTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
 			long ticks;
-			if (timeStamp.Length.Equals(10))
+			if (timeStamp.Length == 10)
 			{
 				ticks = long.Parse(timeStamp + "0000000");
 			}
@@ -353,8 +319,7 @@ namespace TorlaTo
 			{
 				ticks = long.Parse(timeStamp + "0000");
 			}
-			TimeSpan value = new TimeSpan(ticks);
-			dateTime += value;
+			dateTime += new TimeSpan(ticks);
 			return dateTime.ToString("yyyy-MM-dd HH:mm:ss");
 		}
 
@@ -362,58 +327,53 @@ namespace TorlaTo
 		{
 			if (ifMergeContent == 1)
 			{
-				string text = "";
-				List<pduSMSCatModel> list = (from c in this.pduSMSCatModellist
-				where c.ReceiveSMSId == pscm.ReceiveSMSId
-				select c).OrderBy((pduSMSCatModel x) => x.index).ToList<pduSMSCatModel>();
+				string content = "";
+				List<pduSMSCatModel> list = this.pduSMSCatModellist.Where(c => c.ReceiveSMSId == pscm.ReceiveSMSId).OrderBy(x => x.index).ToList();
 				for (int i = 0; i < list.Count; i++)
 				{
-					pduSMSCatModel pduSMSCatModel = list[i];
-					text += pduSMSCatModel.content;
+					content += list[i].content;
 				}
-				pscm.content = text;
+				pscm.content = content;
 			}
-			string text2 = "";
-			string text3 = pscm.phone;
-			text3 = ToolsForm.CheckPhone(ToolsForm.outphone(this.ipcode, text3));
-			if (text3.Length > 2)
+			string area = "";
+			string phone = ToolsForm.CheckPhone(ToolsForm.outphone(this.ipcode, pscm.phone));
+			if (phone.Length > 2)
 			{
-				if (ToolsForm.GetPhoneRegion(this.ipcode, text3.Substring(0, 3)) != "")
+				if (ToolsForm.GetPhoneRegion(this.ipcode, phone.Substring(0, 3)) != "")
 				{
-					text2 = ToolsForm.GetPhoneRegion(this.ipcode, text3.Substring(0, 3));
+					area = ToolsForm.GetPhoneRegion(this.ipcode, phone.Substring(0, 3));
 				}
-				if (text2 == "" && text3.Length >= 5)
+				if (area == "" && phone.Length >= 5)
 				{
-					if (ToolsForm.GetPhoneRegion(this.ipcode, text3.Substring(0, 5)) != "")
+					if (ToolsForm.GetPhoneRegion(this.ipcode, phone.Substring(0, 5)) != "")
 					{
-						text2 = ToolsForm.GetPhoneRegion(this.ipcode, text3.Substring(0, 5));
+						area = ToolsForm.GetPhoneRegion(this.ipcode, phone.Substring(0, 5));
 					}
 				}
-				if (text2 == "" && text3.Length >= 6)
+				if (area == "" && phone.Length >= 6)
 				{
-					if (ToolsForm.GetPhoneRegion(this.ipcode, text3.Substring(0, 6)) != "")
+					if (ToolsForm.GetPhoneRegion(this.ipcode, phone.Substring(0, 6)) != "")
 					{
-						text2 = ToolsForm.GetPhoneRegion(this.ipcode, text3.Substring(0, 6));
+						area = ToolsForm.GetPhoneRegion(this.ipcode, phone.Substring(0, 6));
 					}
 				}
-				if (text2 == "" && text3.Length >= 8)
+				if (area == "" && phone.Length >= 8)
 				{
-					if (ToolsForm.GetPhoneRegion(this.ipcode, text3.Substring(0, 8)) != "未知区域")
+					if (ToolsForm.GetPhoneRegion(this.ipcode, phone.Substring(0, 8)) != "未知区域")
 					{
-						text2 = ToolsForm.GetPhoneRegion(this.ipcode, text3.Substring(0, 8));
+						area = ToolsForm.GetPhoneRegion(this.ipcode, phone.Substring(0, 8));
 					}
 				}
-				if (text2 == "" && text3.Length >= 11)
+				if (area == "" && phone.Length >= 11)
 				{
-					if (ToolsForm.GetPhoneRegion(this.ipcode, text3.Substring(0, 11)) != "未知区域")
+					if (ToolsForm.GetPhoneRegion(this.ipcode, phone.Substring(0, 11)) != "未知区域")
 					{
-						text2 = ToolsForm.GetPhoneRegion(this.ipcode, text3.Substring(0, 11));
+						area = ToolsForm.GetPhoneRegion(this.ipcode, phone.Substring(0, 11));
 					}
 				}
 			}
-			string value = text2;
 			string sql = "insert into tbl_sendsms(EnterID,content,phone,type,khname,kharea,sendtime,logdate,adduserid,state) values(@EnterID,@content,@phone,@type,@khname,@kharea,@sendtime,@logdate,@adduserid,1);";
-			int num = 0;
+			int rows = 0;
 			using (MySqlConnection mySqlConnection = new MySqlConnection(MyEnum.DBDB.ConnectionString))
 			{
 				mySqlConnection.Open();
@@ -430,19 +390,19 @@ namespace TorlaTo
 						commandInfo.Parameters.AddWithValue("@sendtime", "2");
 						commandInfo.Parameters.AddWithValue("@logdate", "2");
 						commandInfo.Parameters.AddWithValue("@adduserid", "2");
-						commandInfo.Parameters["@EnterID"].Value = (this.Enterid.ToString() ?? "");
+						commandInfo.Parameters["@EnterID"].Value = this.Enterid.ToString();
 						commandInfo.Parameters["@content"].Value = MyCode.ConvertBaseStr(pscm.content);
 						commandInfo.Parameters["@phone"].Value = pscm.phone;
 						commandInfo.Parameters["@type"].Value = "5";
 						commandInfo.Parameters["@khname"].Value = this.getvistorid(pscm.phone, 1);
-						commandInfo.Parameters["@kharea"].Value = MyCode.gb2312_iso8859(value);
+						commandInfo.Parameters["@kharea"].Value = MyCode.gb2312_iso8859(area);
 						commandInfo.Parameters["@sendtime"].Value = pscm.submittime;
 						commandInfo.Parameters["@logdate"].Value = pscm.logdate;
 						commandInfo.Parameters["@adduserid"].Value = "";
-						num = commandInfo.ExecuteNonQuery();
-						if (num > 0 && ifMergeContent == 1)
+						rows = commandInfo.ExecuteNonQuery();
+						if (rows > 0 && ifMergeContent == 1)
 						{
-							this.pduSMSCatModellist.RemoveAll((pduSMSCatModel c) => c.ReceiveSMSId == pscm.ReceiveSMSId);
+							this.pduSMSCatModellist.RemoveAll(c => c.ReceiveSMSId == pscm.ReceiveSMSId);
 						}
 					}
 					mySqlTransaction.Commit();
@@ -453,35 +413,32 @@ namespace TorlaTo
 		public string getvistorid(string phone, int type)
 		{
 			string result = "";
-			string text = "";
-			string text2 = "";
-			string text3 = "select name,vistorid,callnum,remark from tbl_vistor where Officephone = @phone or Officephone1 = @phone or Mobilephone = @phone or Mobilephone1 = @phone order by id desc";
+			string vistorid = "";
+			string name = "";
+			string sql = "select name,vistorid,callnum,remark from tbl_vistor where Officephone = @phone or Officephone1 = @phone or Mobilephone = @phone or Mobilephone1 = @phone order by id desc";
 			MySqlParameter paraminfo = new MySqlParameter("phone", phone);
-			DataSet dataSet = MyEnum.DBDB.ExecuteQuery(CommandType.Text, text3, new MySqlParameter[]
-			{
-				paraminfo
-			});
+			DataSet dataSet = MyEnum.DBDB.ExecuteQuery(CommandType.Text, sql, paraminfo);
 			if (dataSet != null && dataSet.Tables.Count > 0 && dataSet.Tables[0].Rows.Count > 0)
 			{
-				text = MyCode.iso8859_gb2312(dataSet.Tables[0].Rows[0]["vistorid"].ToString());
-				text2 = MyCode.iso8859_gb2312(dataSet.Tables[0].Rows[0]["name"].ToString());
+				vistorid = MyCode.iso8859_gb2312(dataSet.Tables[0].Rows[0]["vistorid"].ToString());
+				name = MyCode.iso8859_gb2312(dataSet.Tables[0].Rows[0]["name"].ToString());
 			}
 			else
 			{
-				text = "";
-				text2 = "";
+				vistorid = "";
+				name = "";
 			}
 			if (type == 0)
 			{
-				result = text;
+				result = vistorid;
 			}
 			else if (type == 1)
 			{
-				result = MyCode.gb2312_iso8859(text2);
+				result = MyCode.gb2312_iso8859(name);
 			}
 			else if (type == 2)
 			{
-				result = MyCode.gb2312_iso8859(text2);
+				result = MyCode.gb2312_iso8859(name);
 			}
 			return result;
 		}
@@ -504,34 +461,34 @@ namespace TorlaTo
 					{
 						return;
 					}
-					int value = 0;
-					string value2 = "";
-					string value3 = "";
-					int num = 0;
-					string text = "";
-					DataSet dataSet = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select id,phone,state,logdate,type,content from tbl_sendsms where logdate = DATE_FORMAT(NOW(),'%Y-%m-%d') and state > 1 and resendnum < 3 order by id desc limit 1", new MySqlParameter[0]);
+					int smsId = 0;
+					string smsphone = "";
+					string smscontent = "";
+					int sendsms = 0;
+					string sql = "";
+					DataSet dataSet = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select id,phone,state,logdate,type,content from tbl_sendsms where logdate = DATE_FORMAT(NOW(),'%Y-%m-%d') and state > 1 and resendnum < 3 order by id desc limit 1");
 					if (dataSet != null && dataSet.Tables.Count > 0 && dataSet.Tables[0].Rows.Count > 0)
 					{
-						value = Convert.ToInt32(dataSet.Tables[0].Rows[0]["id"]);
-						value2 = MyCode.iso8859_gb2312(dataSet.Tables[0].Rows[0]["phone"].ToString());
-						value3 = MyCode.iso8859_gb2312(dataSet.Tables[0].Rows[0]["content"].ToString());
+						smsId = Convert.ToInt32(dataSet.Tables[0].Rows[0]["id"]);
+						smsphone = MyCode.iso8859_gb2312(dataSet.Tables[0].Rows[0]["phone"].ToString());
+						smscontent = MyCode.iso8859_gb2312(dataSet.Tables[0].Rows[0]["content"].ToString());
 					}
 					try
 					{
-						if (value > 0)
+						if (smsId > 0)
 						{
-							num = this.SendSMSInfo(value2, value3);
+							sendsms = this.SendSMSInfo(smsphone, smscontent);
 						}
 					}
 					catch (Exception ex)
 					{
 						ToolsForm.writeLogo("Smsfailresendtimer_Elapsed短信平台：", ex.ToString());
-						num = 2;
+						sendsms = 2;
 					}
-					if (value > 0)
+					if (smsId > 0)
 					{
-						text = "update tbl_sendsms set state = " + num.ToString() + ",sendtime=now(),resendnum = resendnum + 1 where id=" + value.ToString();
-						MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, text, new MySqlParameter[0]);
+						sql = "update tbl_sendsms set state = " + sendsms.ToString() + ",sendtime=now(),resendnum = resendnum + 1 where id=" + smsId.ToString();
+						MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, sql);
 					}
 				}
 				else
@@ -540,24 +497,24 @@ namespace TorlaTo
 					{
 						return;
 					}
-					if (!(this.label8.Text == "无sim卡"))
+					if (this.label8.Text != "无sim卡")
 					{
-						int value4 = 0;
-						string value5 = "";
-						string value6 = "";
-						int num2 = 0;
-						string text2 = "";
-						this.dssms1 = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select id,phone,state,logdate,type,content from tbl_sendsms where logdate = DATE_FORMAT(NOW(),'%Y-%m-%d') and state > 1 and resendnum < 3 order by id desc limit 1", new MySqlParameter[0]);
+						int smsId = 0;
+						string smsphone = "";
+						string smscontent = "";
+						int sendsms = 0;
+						string sql = "";
+						this.dssms1 = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select id,phone,state,logdate,type,content from tbl_sendsms where logdate = DATE_FORMAT(NOW(),'%Y-%m-%d') and state > 1 and resendnum < 3 order by id desc limit 1");
 						if (this.dssms1 != null && this.dssms1.Tables.Count > 0 && this.dssms1.Tables[0].Rows.Count > 0)
 						{
-							value4 = Convert.ToInt32(this.dssms1.Tables[0].Rows[0]["id"]);
-							value5 = MyCode.iso8859_gb2312(this.dssms1.Tables[0].Rows[0]["phone"].ToString());
-							value6 = MyCode.iso8859_gb2312(this.dssms1.Tables[0].Rows[0]["content"].ToString());
-							ToolsForm.writeLogo("smsid2--" + value4.ToString(), "smsphone2--" + value5.ToString() + "--smscontent2--" + value6.ToString());
+							smsId = Convert.ToInt32(this.dssms1.Tables[0].Rows[0]["id"]);
+							smsphone = MyCode.iso8859_gb2312(this.dssms1.Tables[0].Rows[0]["phone"].ToString());
+							smscontent = MyCode.iso8859_gb2312(this.dssms1.Tables[0].Rows[0]["content"].ToString());
+							ToolsForm.writeLogo("smsid2--" + smsId.ToString(), "smsphone2--" + smsphone + "--smscontent2--" + smscontent);
 						}
 						try
 						{
-							if (value4 > 0)
+							if (smsId > 0)
 							{
 								Smsfailresendtimer.Stop();
 								if (this.signalgsm == 0 && this.resetSecond == 0)
@@ -565,8 +522,8 @@ namespace TorlaTo
 									GSMModem gSMModem = new GSMModem("com10", this.btl);
 									try
 									{
-										num2 = gSMModem.Open();
-										num2 = gSMModem.SendMsg(value5, value6);
+										sendsms = gSMModem.Open();
+										sendsms = gSMModem.SendMsg(smsphone, smscontent);
 									}
 									finally
 									{
@@ -575,29 +532,29 @@ namespace TorlaTo
 								}
 								else
 								{
-									num2 = 7;
+									sendsms = 7;
 								}
 								Smsfailresendtimer.Start();
 							}
 						}
-						catch (Exception ex2)
+						catch (Exception ex)
 						{
-							ToolsForm.writeLogo("Smsfailresendtimer_Elapsed：", ex2.ToString());
-							num2 = 2;
+							ToolsForm.writeLogo("Smsfailresendtimer_Elapsed：", ex.ToString());
+							sendsms = 2;
 							Smsfailresendtimer.Start();
 						}
-						if (value4 > 0 && num2 != 7)
+						if (smsId > 0 && sendsms != 7)
 						{
-							text2 = "update tbl_sendsms set state = " + num2.ToString() + ",sendtime=now(),resendnum = resendnum + 1 where id=" + value4.ToString();
-							ToolsForm.writeLogo("更新重发结果", text2.ToString());
-							MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, text2, new MySqlParameter[0]);
+							sql = "update tbl_sendsms set state = " + sendsms.ToString() + ",sendtime=now(),resendnum = resendnum + 1 where id=" + smsId.ToString();
+							ToolsForm.writeLogo("更新重发结果", sql);
+							MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, sql);
 						}
 					}
 				}
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
-				ToolsForm.writeLogo("短信发送失败重发处理定时器,查收短信并清除/通过短信平台发送短信", ex3.ToString());
+				ToolsForm.writeLogo("短信发送失败重发处理定时器,查收短信并清除/通过短信平台发送短信", ex.ToString());
 			}
 		}
 
@@ -619,14 +576,14 @@ namespace TorlaTo
 						{
 							return false;
 						}
-						int num = Convert.ToInt32(dataSet.Tables[0].Rows[0]["smsright"].ToString());
+						int smsright = Convert.ToInt32(dataSet.Tables[0].Rows[0]["smsright"].ToString());
 						if (callType == "1")
 						{
-							if ((num & 1) > 0)
+							if ((smsright & 1) > 0)
 							{
 								return true;
 							}
-							if ((num & 8) > 0)
+							if ((smsright & 8) > 0)
 							{
 								text = "select count(*) from tbl_callrecord where phone =@phone and type=1 ";
 								object obj = MyEnum.DBDB.ExecuteScalar(CommandType.Text, text, new MySqlParameter[]
@@ -642,34 +599,34 @@ namespace TorlaTo
 									return true;
 								}
 							}
-							if ((num & 4) > 0)
+							if ((smsright & 4) > 0)
 							{
 								text = "select count(*) from tbl_callrecord where phone =@phone and type=1 and logdate=curdate()";
-								object obj2 = MyEnum.DBDB.ExecuteScalar(CommandType.Text, text, new MySqlParameter[]
+								object obj = MyEnum.DBDB.ExecuteScalar(CommandType.Text, text, new MySqlParameter[]
 								{
 									new MySqlParameter("@phone", phone)
 								});
-								if (obj2 == null)
+								if (obj == null)
 								{
 									return false;
 								}
-								if (obj2.ToString() == "1")
+								if (obj.ToString() == "1")
 								{
 									return true;
 								}
 							}
-							if ((num & 2) > 0)
+							if ((smsright & 2) > 0)
 							{
 								text = "select count(*) from tbl_callrecord where phone =@phone and type=1 and (select count(id) from tbl_callrecord where phone =@phone and type=1 and logdate between  subdate(curdate(),interval 30 day) and subdate(curdate(),interval 1 day))=0 and logdate=curdate()";
-								object obj3 = MyEnum.DBDB.ExecuteScalar(CommandType.Text, text, new MySqlParameter[]
+								object obj = MyEnum.DBDB.ExecuteScalar(CommandType.Text, text, new MySqlParameter[]
 								{
 									new MySqlParameter("@phone", phone)
 								});
-								if (obj3 == null)
+								if (obj == null)
 								{
 									return false;
 								}
-								if (obj3.ToString() == "1")
+								if (obj.ToString() == "1")
 								{
 									return true;
 								}
@@ -677,64 +634,64 @@ namespace TorlaTo
 						}
 						else
 						{
-							if ((num & 16) > 0)
+							if ((smsright & 16) > 0)
 							{
 								return true;
 							}
-							if ((num & 128) > 0)
+							if ((smsright & 128) > 0)
 							{
 								text = "select count(*) from tbl_callrecord where phone =@phone and type=2 ";
-								object obj4 = MyEnum.DBDB.ExecuteScalar(CommandType.Text, text, new MySqlParameter[]
+								object obj = MyEnum.DBDB.ExecuteScalar(CommandType.Text, text, new MySqlParameter[]
 								{
 									new MySqlParameter("@phone", phone)
 								});
-								if (obj4 == null)
+								if (obj == null)
 								{
 									return false;
 								}
-								if (obj4.ToString() == "1")
+								if (obj.ToString() == "1")
 								{
 									return true;
 								}
 							}
-							if ((num & 64) > 0)
+							if ((smsright & 64) > 0)
 							{
 								text = "select count(*) from tbl_callrecord where phone =@phone and type=2 and logdate=curdate()";
-								object obj5 = MyEnum.DBDB.ExecuteScalar(CommandType.Text, text, new MySqlParameter[]
+								object obj = MyEnum.DBDB.ExecuteScalar(CommandType.Text, text, new MySqlParameter[]
 								{
 									new MySqlParameter("@phone", phone)
 								});
-								if (obj5 == null)
+								if (obj == null)
 								{
 									return false;
 								}
-								if (obj5.ToString() == "1")
+								if (obj.ToString() == "1")
 								{
 									return true;
 								}
 							}
-							if ((num & 32) > 0)
+							if ((smsright & 32) > 0)
 							{
 								text = "select count(*) from tbl_callrecord where phone =@phone and type=2 and (select count(id) from tbl_callrecord where phone =@phone and type=2 and logdate between  subdate(curdate(),interval 30 day) and subdate(curdate(),interval 1 day))=0 and logdate=curdate()";
-								object obj6 = MyEnum.DBDB.ExecuteScalar(CommandType.Text, text, new MySqlParameter[]
+								object obj = MyEnum.DBDB.ExecuteScalar(CommandType.Text, text, new MySqlParameter[]
 								{
 									new MySqlParameter("@phone", phone)
 								});
-								if (obj6 == null)
+								if (obj == null)
 								{
 									return false;
 								}
-								if (obj6.ToString() == "1")
+								if (obj.ToString() == "1")
 								{
 									return true;
 								}
 							}
-							object obj7 = MyEnum.DBDB.ExecuteScalar(CommandType.Text, "select SelectKey from call_status where no=" + nCh.ToString(), new MySqlParameter[0]);
-							if (obj7 != null)
+							object selectKey = MyEnum.DBDB.ExecuteScalar(CommandType.Text, "select SelectKey from call_status where no=" + nCh.ToString());
+							if (selectKey != null)
 							{
-								if (obj7.ToString() == "1")
+								if (selectKey.ToString() == "1")
 								{
-									if ((num & 512) > 0 && this.ChInfo[nCh].nLinkToCh != -1)
+									if ((smsright & 512) > 0 && this.ChInfo[nCh].nLinkToCh != -1)
 									{
 										return true;
 									}
