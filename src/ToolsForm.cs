@@ -33,15 +33,15 @@ namespace TorlaTo
             {
                 numArray[i] = i + minValue;
             }
-            int[] numArray2 = new int[count];
+            int[] drawn = new int[count];
             int max = maxValue;
             Random random = new Random();
             for (int j = 0; j < count; j++)
             {
                 int index = random.Next(0, max);
-                numArray2[j] = numArray[index];
+                drawn[j] = numArray[index];
                 numArray[index] = numArray[--max];
-                str = str + numArray2[j].ToString();
+                str = str + drawn[j].ToString();
             }
             return str;
         }
@@ -265,13 +265,13 @@ namespace TorlaTo
                 string str = phoneNo;
                 if (str.StartsWith(prefix))
                     str = str.Substring(prefix.Length);
-                string str2 = str.Substring(0, 1);
-                if (str2.ToUpper() == "P")
+                string firstDigit = str.Substring(0, 1);
+                if (firstDigit.ToUpper() == "P")
                     return "未知区域";
                 string cmdString;
                 if (str.Length == 3)
                 {
-                    if (str2 == "0")
+                    if (firstDigit == "0")
                     {
                         if (str == "010")
                             city = "北京市";
@@ -313,12 +313,12 @@ namespace TorlaTo
                 }
                 else if (str.Length > 5)
                 {
-                    string str3 = str.Substring(1, 1);
-                    string str4 = str.Substring(2, 1);
-                    switch (str2)
+                    string secondDigit = str.Substring(1, 1);
+                    string thirdDigit = str.Substring(2, 1);
+                    switch (firstDigit)
                     {
                         case "0":
-                            if (str3 == "0")
+                            if (secondDigit == "0")
                             {
                                 string sql = "select Countryname from TBL_Country where Ldc=@ldc2 or ldc =@ldc3";
                                 object o = MyEnum.DBDB.ExecuteScalar(CommandType.Text, sql, new MySqlParameter("ldc2", str.Substring(2, 2)), new MySqlParameter("ldc3", str.Substring(2, 3)));
@@ -331,13 +331,13 @@ namespace TorlaTo
                                     city = "";
                                 }
                             }
-                            else if (str3 == "1")
+                            else if (secondDigit == "1")
                             {
-                                if (str4 == "0")
+                                if (thirdDigit == "0")
                                 {
                                     city = "北京市";
                                 }
-                                else if (str4 == "3" || str4 == "4" || str4 == "5" || str4 == "6" || str4 == "7" || str4 == "8" || str4 == "9")
+                                else if (thirdDigit == "3" || thirdDigit == "4" || thirdDigit == "5" || thirdDigit == "6" || thirdDigit == "7" || thirdDigit == "8" || thirdDigit == "9")
                                 {
                                     if (str.Length >= 8)
                                     {
@@ -369,7 +369,7 @@ namespace TorlaTo
                             break;
 
                         case "1":
-                            if (str3 == "3" || str3 == "4" || str3 == "5" || str3 == "6" || str3 == "7" || str3 == "8" || str3 == "9")
+                            if (secondDigit == "3" || secondDigit == "4" || secondDigit == "5" || secondDigit == "6" || secondDigit == "7" || secondDigit == "8" || secondDigit == "9")
                             {
                                 if (str.Length >= 7)
                                 {
@@ -449,7 +449,7 @@ namespace TorlaTo
             {
                 numArray[i] = i;
             }
-            int[] numArray2 = new int[count];
+            int[] drawn = new int[count];
             Random random = new Random();
             for (int j = 0; j < count; j++)
             {
@@ -457,13 +457,13 @@ namespace TorlaTo
                 if (j == 0)
                 {
                     num = random.Next(1, maxValue);
-                    numArray2[j] = (int)numArray[num];
-                    str = str + numArray2[j].ToString();
+                    drawn[j] = numArray[num];
+                    str = str + drawn[j].ToString();
                 }
                 else
                 {
-                    numArray2[j] = (int)numArray[num];
-                    str = str + numArray2[j].ToString();
+                    drawn[j] = numArray[num];
+                    str = str + drawn[j].ToString();
                 }
             }
             return str;
