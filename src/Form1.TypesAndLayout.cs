@@ -14,7 +14,7 @@ namespace TorlaTo
 	{
 		private int col;
 
-		private bool descK;
+		private bool desc;
 
 		public ListViewSort()
 		{
@@ -23,18 +23,18 @@ namespace TorlaTo
 
 		public ListViewSort(int column, object Desc)
 		{
-			descK = (bool)Desc;
+			desc = (bool)Desc;
 			col = column;
 		}
 
 		public int Compare(object x, object y)
 		{
-			int num = string.Compare(((ListViewItem)x).SubItems[col].Text, ((ListViewItem)y).SubItems[col].Text);
-			if (descK)
+			int result = string.Compare(((ListViewItem)x).SubItems[col].Text, ((ListViewItem)y).SubItems[col].Text);
+			if (desc)
 			{
-				return -num;
+				return -result;
 			}
-			return num;
+			return result;
 		}
 	}
 
@@ -82,9 +82,9 @@ namespace TorlaTo
 					{
 						DriveFormat = driveInfo.DriveFormat,
 						DriveName = driveInfo.Name,
-						DriveSize = string.Concat((driveInfo.TotalSize / 1024) / 1024),
-						DriveFree = string.Concat((driveInfo.TotalFreeSpace / 1024) / 1024),
-						DriveSpent = string.Concat(((driveInfo.TotalSize - driveInfo.TotalFreeSpace) / 1024) / 1024)
+						DriveSize = (driveInfo.TotalSize / 1024 / 1024).ToString(),
+						DriveFree = (driveInfo.TotalFreeSpace / 1024 / 1024).ToString(),
+						DriveSpent = ((driveInfo.TotalSize - driveInfo.TotalFreeSpace) / 1024 / 1024).ToString()
 					};
 					list.Add(item);
 				}
@@ -103,9 +103,9 @@ namespace TorlaTo
 					{
 						DriveFormat = driveInfo.DriveFormat,
 						DriveName = driveInfo.Name,
-						DriveSize = string.Concat((driveInfo.TotalSize / 1024) / 1024),
-						DriveFree = string.Concat((driveInfo.TotalFreeSpace / 1024) / 1024),
-						DriveSpent = string.Concat(((driveInfo.TotalSize - driveInfo.TotalFreeSpace) / 1024) / 1024)
+						DriveSize = (driveInfo.TotalSize / 1024 / 1024).ToString(),
+						DriveFree = (driveInfo.TotalFreeSpace / 1024 / 1024).ToString(),
+						DriveSpent = ((driveInfo.TotalSize - driveInfo.TotalFreeSpace) / 1024 / 1024).ToString()
 					};
 				}
 			}
@@ -128,23 +128,23 @@ namespace TorlaTo
 
 		private static long getDirectorySize(string path)
 		{
-			long num = 0L;
+			long size = 0;
 			DirectoryInfo directoryInfo = new DirectoryInfo(path);
 			if (!directoryInfo.Exists)
 			{
-				return -1L;
+				return -1;
 			}
 			FileInfo[] files = directoryInfo.GetFiles();
 			foreach (FileInfo fileInfo in files)
 			{
-				num += fileInfo.Length;
+				size += fileInfo.Length;
 			}
 			DirectoryInfo[] directories = directoryInfo.GetDirectories();
-			foreach (DirectoryInfo directoryInfo2 in directories)
+			foreach (DirectoryInfo subDirectory in directories)
 			{
-				num += getDirectorySize(directoryInfo2.FullName);
+				size += getDirectorySize(subDirectory.FullName);
 			}
-			return num;
+			return size;
 		}
 
 		public static bool DeleteDirectory(string path)
@@ -175,9 +175,9 @@ namespace TorlaTo
 			try
 			{
 				DirectoryInfo[] directories = directoryInfo.GetDirectories();
-				foreach (DirectoryInfo directoryInfo2 in directories)
+				foreach (DirectoryInfo subDirectory in directories)
 				{
-					directoryInfo2.Delete(true);
+					subDirectory.Delete(true);
 				}
 				FileInfo[] files = directoryInfo.GetFiles();
 				foreach (FileInfo fileInfo in files)
