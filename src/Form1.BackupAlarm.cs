@@ -446,7 +446,7 @@ namespace TorlaTo
             {
                 ///得到通道状态
                 int chstatus = Form1.SsmGetChState(i);
-                if (chstatus == 8)
+                if (chstatus == (int)TRUNK_STATUS.S_CALL_OFFLINE)
                 {
                     if (nLine == 2 || nLine == 4)
                     {
@@ -457,7 +457,7 @@ namespace TorlaTo
                         MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, "update call_status set status=2 where no=" + i.ToString());
                     }
                 }
-                 else if (chstatus == 0)
+                 else if (chstatus == (int)TRUNK_STATUS.S_CALL_STANDBY)
                 {
                     if (nLine == 2 || nLine == 4)
                     {

@@ -123,11 +123,11 @@ namespace TorlaTo
 
                         if (SsmGetChType(i) == 3)
                         {
-                            if (SsmGetChState(i) == 0)
+                            if (SsmGetChState(i) == (int)TRUNK_STATUS.S_CALL_STANDBY)
                             {
                                 nIdle++;
                             }
-                            else if (SsmGetChState(i) != 8)
+                            else if (SsmGetChState(i) != (int)TRUNK_STATUS.S_CALL_OFFLINE)
                             {
                                 nBusy++;
                             }
@@ -385,7 +385,7 @@ namespace TorlaTo
                     subitem.Text = tmp;
                     item.SubItems.Add(subitem);
                     subitem = new ListViewItem.ListViewSubItem();
-                    if (ChState[i].ConState == 2)
+                    if (ChState[i].ConState == (int)consum.maodu)
                     {
                         subitem.Text = "*";
                     }
@@ -453,7 +453,7 @@ namespace TorlaTo
 
                         }
                         listView1.Items[i].SubItems[E_CHG_RcvDTMF].Text = chType;
-                        if (ChState[nCh].ConState == 2)
+                        if (ChState[nCh].ConState == (int)consum.maodu)
                         {
                             listView1.Items[i].SubItems[13].Text = "*";
                         }

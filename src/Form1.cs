@@ -272,24 +272,24 @@ namespace TorlaTo
                     if (nTmp == 3) //IMPS_TRK_ANALOG IMPS_TRK_3G
                     {
                         int nState = SsmGetChState(i);
-                        if (nState == 0)
+                        if (nState == (int)TRUNK_STATUS.S_CALL_STANDBY)
                         {
-                            ChState[i].WorkState = 0;
+                            ChState[i].WorkState = (int)TRUNK_STATE.TRK_IDLE;
                         }
-                        else if (nState == 8)
+                        else if (nState == (int)TRUNK_STATUS.S_CALL_OFFLINE)
                         {
-                            ChState[i].WorkState = 3;
+                            ChState[i].WorkState = (int)TRUNK_STATE.TRK_OUTLINE;
                         }
-                        else if (nState == 1)
+                        else if (nState == (int)TRUNK_STATUS.S_CALL_PICKUPED)
                         {
-                            ChState[i].WorkState = 2;
+                            ChState[i].WorkState = (int)TRUNK_STATE.TRK_RECORD;
 
                             startlist.Add(i);
 
                         }
                         else
                         {
-                            ChState[i].WorkState = 0;
+                            ChState[i].WorkState = (int)TRUNK_STATE.TRK_IDLE;
                         }
                         ChState[i].nIndex = 0;
                         if (recordcontrol == 1)
@@ -539,7 +539,7 @@ namespace TorlaTo
             ChState[nCh].starttime = "";
             ChState[nCh].endtime = "";
             ChState[nCh].phone = Encoding.ASCII.GetString(szPhone);
-            ChState[nCh].WorkState = 1;
+            ChState[nCh].WorkState = (int)TRUNK_STATE.TRK_PICKUP;
             ChState[nCh].starttime = DateTime.Now.ToString("HH:mm:ss");
 
             try
@@ -643,7 +643,7 @@ namespace TorlaTo
 
                     }
                 }
-                if (SsmRecToFile(nCh, voclocal + @"\" + szFile, rectype, (UInt32)0, -1, (UInt32)8000, (Int32)0) == -1)
+                if (SsmRecToFile(nCh, voclocal + @"\" + szFile, rectype, 0, -1, 8000, 0) == -1)
                 {
                     ToolsForm.writeLogo("6 ", " Failed to call SsmRecToFile");
                     var errm = new StringBuilder(1000);
