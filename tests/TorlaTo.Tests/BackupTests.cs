@@ -11,7 +11,7 @@ using Xunit;
 
 namespace TorlaTo.Tests
 {
-    /// <summary>Issue 7: recording backup, disk alarm and line alarms.</summary>
+    /// <summary>Recording backup, disk alarm and line alarms.</summary>
     public class BackupTests
     {
         readonly Form1 form;

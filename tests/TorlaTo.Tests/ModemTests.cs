@@ -21,7 +21,7 @@ namespace TorlaTo.Tests
         }
     }
 
-    /// <summary>Issue 4: SMS through the GSM modem stand-in on com10.</summary>
+    /// <summary>SMS through the GSM modem stand-in on com10.</summary>
     public class ModemTests : IClassFixture<Modem>
     {
         const string Iccid = "89860012345678901234";
@@ -192,7 +192,7 @@ namespace TorlaTo.Tests
         }
     }
 
-    /// <summary>Issue 15: a modem that is unplugged, answers short or meets a failing database.</summary>
+    /// <summary>A modem that is unplugged, answers short or meets a failing database.</summary>
     public class ModemFaultTests
     {
         public ModemFaultTests()

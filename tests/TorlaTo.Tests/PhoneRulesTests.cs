@@ -4,7 +4,7 @@ using Xunit;
 
 namespace TorlaTo.Tests
 {
-    /// <summary>Issue 2: the rules that recording and caller lookup rest on.</summary>
+    /// <summary>The rules that recording and caller lookup rest on.</summary>
     public class PhoneRulesTests
     {
         [Theory]

@@ -15,7 +15,7 @@ namespace TorlaTo.Tests
         }
     }
 
-    /// <summary>Issue 5: SMS through the web platform stand-in.</summary>
+    /// <summary>SMS through the web platform stand-in.</summary>
     public class PlatformTests : IClassFixture<Platform>
     {
         public PlatformTests()

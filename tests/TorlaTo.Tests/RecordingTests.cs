@@ -8,7 +8,7 @@ using Xunit;
 
 namespace TorlaTo.Tests
 {
-    /// <summary>Issue 2: recording, channel state, channel lists, agents.</summary>
+    /// <summary>Recording, channel state, channel lists, agents.</summary>
     public class RecordingTests
     {
         public RecordingTests()

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TorlaTo.Tests
 {
-    /// <summary>Issue 3: sign-in and the licence server, which refuses every check here.</summary>
+    /// <summary>Sign-in and the licence server, which refuses every check here.</summary>
     public class SignInTests
     {
         static int ServerCalls() => Regex.Matches(Behind.Log(), "登录验证失败|更换电脑验证失败").Count;

@@ -16,7 +16,7 @@ namespace TorlaTo.Tests
         }
     }
 
-    /// <summary>Issue 6: which SMS a call gets, grouped by the method that decides it.</summary>
+    /// <summary>Which SMS a call gets, grouped by the method that decides it.</summary>
     public class SmsRulesTests : IClassFixture<Senders>
     {
         const string Mobile = "13800138000";

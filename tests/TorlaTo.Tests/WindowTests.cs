@@ -9,7 +9,7 @@ using Xunit;
 
 namespace TorlaTo.Tests
 {
-    /// <summary>Issue 8: the call-record query window and the window's tray rule.</summary>
+    /// <summary>The call-record query window and the window's tray rule.</summary>
     public class WindowTests
     {
         static void Record(int no, string name, string area, string phone, int type, string agent, int seconds, int evaluat, int daysAgo, int deleted = 0, string voice = "") =>
